@@ -1,0 +1,812 @@
+using System;
+using Norvirex.Common.Device;
+using Norvirex.Common.DeviceControl;
+using static Norvirex.Common.DeviceControl.BrOID;
+using Norvirex.IO;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
+
+namespace Norvirex.Connection.Network
+{
+	public class BrNetworkDeviceEnumerator
+	{
+		private const int PORT_SNMP = 161;
+
+		private const int TASK_WAIT_TIME = 1000;
+
+		private const int RECEIVE_WAIT_TIME = 10000;
+
+		private int _requestID;
+
+		private BrNetworkDeviceFoundCallback _callback;
+
+		private OID_PrintEngineType _oidPrintEngineType = new OID_PrintEngineType();
+
+		private OID_ScanSupport _oidScanSupport = new OID_ScanSupport();
+
+		private OID_FaxSupport _oidFaxSupport = new OID_FaxSupport();
+
+		private OID_PhoenixSupport _oidPhoenixSupport = new OID_PhoenixSupport();
+
+		private OID_NodeName _oidNodeName = new OID_NodeName();
+
+		private OID_Location _oidLocation = new OID_Location();
+
+		private OID_VendorName _oidVendorName = new OID_VendorName();
+
+		private OID_LanMac _oidLanMac = new OID_LanMac();
+
+		private OID_WlanMac _oidWlanMac = new OID_WlanMac();
+
+		private OID_WidiMac _oidWidiMac = new OID_WidiMac();
+
+		private int _receive_wait_time = RECEIVE_WAIT_TIME;
+
+		private object _lockObj = new object();
+
+		private List<string> _discoveredAddresses;
+
+		private List<BrIPAddress> _searchAddresses;
+
+		public BrNetworkDeviceEnumerator(List<string> searchAddresses, BrNetworkDeviceFoundCallback callback, bool alwaysIncludeBroadcast = false)
+		{
+			_searchAddresses = ParseIPAddresses(searchAddresses, alwaysIncludeBroadcast);
+			_callback = callback;
+			_discoveredAddresses = new List<string>();
+		}
+
+		private bool IsAlreadyDiscoveredAddress(string ipAddress)
+		{
+			lock (_lockObj)
+			{
+				return _discoveredAddresses.Contains(ipAddress);
+			}
+		}
+
+		private void AddAsDiscoveredAddress(string ipAddress)
+		{
+			lock (_lockObj)
+			{
+				_discoveredAddresses.Add(ipAddress);
+			}
+		}
+
+		private List<BrIPAddress> ParseIPAddresses(List<string> addresses, bool includeBroadcast)
+		{
+			List<BrIPAddress> list = new List<BrIPAddress>();
+			if (addresses != null)
+			{
+				foreach (string address in addresses)
+				{
+					if (BrIPAddress.TryParse(address, out var ipAddress))
+					{
+						list.Add(ipAddress);
+					}
+				}
+			}
+			if (list.Count < 1)
+			{
+				BrIPAddress[] broadcastAddresses = BrIPAddress.BroadcastAddresses;
+				if (broadcastAddresses != null && broadcastAddresses.Length > 0)
+				{
+					list.AddRange(broadcastAddresses);
+				}
+				else
+				{
+					list.Add(BrIPAddress.LimitedBroadcast);
+				}
+			}
+			return list;
+		}
+
+		public virtual async Task EnumerateDevices(CancellationToken token, string communityNameGet = "public")
+		{
+			try
+			{
+				List<Task> enumerateTasks = new List<Task>();
+				BrDns dns = CreateDns();
+				string hostName = dns.GetHostName();
+				BrIPAddress[] hostAddress = dns.GetHostAddresses(hostName);
+				if (hostAddress == null || hostAddress.Count() == 0)
+				{
+					hostAddress = new BrIPAddress[1] { BrIPAddress.Any };
+				}
+				BrIPAddress[] array = hostAddress;
+				for (int i = 0; i < array.Length; i++)
+				{
+					BrIPAddress localAddress = array[i];
+					if (localAddress.IsInternetwork && !localAddress.IsLoopback)
+					{
+						Task task = Task.Run(async delegate
+						{
+							using (IBrUdpSocket socket = CreateUdpSocket())
+							{
+								socket.SetSocketOption(BrSocketOptionLevel.Socket, BrSocketOptionName.ReceiveTimeout, _receive_wait_time);
+								socket.SetSocketOption(BrSocketOptionLevel.IP, BrSocketOptionName.IpTimeToLive, 128);
+								socket.SetSocketOption(BrSocketOptionLevel.Socket, BrSocketOptionName.Broadcast, 1);
+								socket.Bind(localAddress.ToString());
+								BrMIB mibSerialNumber = new OID_SerialNumber().Mib;
+								BrMIB brMIB = new OID_VendorID().Mib;
+								BrMIB brMIB2 = new OID_StatusDisplay().Mib;
+								BrMIB mibInterfaceMacAddress = new OID_InterfaceMacAddress().Mib;
+								BrMIB mibModelName = new OID_ModelName().Mib;
+								List<BrMIB> baseMibs = new List<BrMIB> { mibSerialNumber, brMIB, brMIB2, mibInterfaceMacAddress, mibModelName };
+								while (!token.IsCancellationRequested)
+								{
+									foreach (BrIPAddress searchAddress in _searchAddresses)
+									{
+										try
+										{
+											int requestID = _requestID;
+											_requestID = requestID + 1;
+											byte[] sendPacket = new BrSnmpPacket(requestID, baseMibs, 0, communityNameGet).ReadPacket();
+											socket.SendTo(sendPacket, searchAddress.ToString(), 161);
+											while (!token.IsCancellationRequested)
+											{
+												string receiveAddressString = BrIPAddress.Any.ToString();
+												int portNumber = 0;
+												byte[] buffer = new byte[1024];
+												int num = socket.ReceiveFrom(buffer, ref receiveAddressString, ref portNumber);
+												if (num > 1024)
+												{
+													return;
+												}
+												string receiveAddress = BrIPAddress.Parse(receiveAddressString).ToString();
+												if (IsAlreadyDiscoveredAddress(receiveAddress))
+												{
+													continue;
+												}
+												byte[] bytes = new byte[num];
+												Array.Copy(buffer, bytes, num);
+												BrSnmpPacket brSnmpPacket = new BrSnmpPacket(bytes);
+												if (!brSnmpPacket.IsValidPacket() || brSnmpPacket.GetError() != 0)
+												{
+													continue;
+												}
+												BrNetworkDeviceInfo info = new BrNetworkDeviceInfo();
+												info.IPAddress = receiveAddress;
+												foreach (KeyValuePair<BrMIB, BrAsn1Node> result in brSnmpPacket.GetResults())
+												{
+													if (mibModelName.Equals(result.Key))
+													{
+														if (result.Value is BrAsn1OctetString brAsn1OctetString)
+														{
+															info.ModelName = brAsn1OctetString.GetStringValue() ?? "";
+														}
+													}
+													else if (mibSerialNumber.Equals(result.Key))
+													{
+														if (result.Value is BrAsn1OctetString brAsn1OctetString2)
+														{
+															info.SerialNumber = brAsn1OctetString2.GetStringValue() ?? "";
+														}
+													}
+													else if (mibInterfaceMacAddress.Equals(result.Key) && result.Value is BrAsn1OctetString brAsn1OctetString3)
+													{
+														string text = MakeMACAddressString(brAsn1OctetString3.GetValue());
+														if (!string.IsNullOrEmpty(text))
+														{
+															info.MACAddress = text;
+														}
+													}
+												}
+												await Task.Run(delegate
+												{
+													ComplementNetworkDeviceInfo(info, TASK_WAIT_TIME, 3, communityNameGet);
+												});
+											}
+										}
+										catch (Exception ex)
+										{
+											_ = ex.Message;
+										}
+										await Task.Delay(TASK_WAIT_TIME, token);
+									}
+								}
+							}
+						});
+						enumerateTasks.Add(task);
+					}
+				}
+				await Task.WhenAll(enumerateTasks);
+			}
+			catch (Exception)
+			{
+			}
+		}
+
+		public virtual async Task EnumerateDevicesBroadcastAddress(CancellationToken token, int broadcastTimeout = 3000, int broadcastRepeatCount = 1, int unicastTimeout = 3000, int unicastRepeatCount = 3, string communityNameGet = "public")
+		{
+			try
+			{
+				List<Task> list = new List<Task>();
+				BrDns brDns = CreateDns();
+				string hostName = brDns.GetHostName();
+				BrIPAddress[] hostAddress = brDns.GetHostAddresses(hostName);
+				if (hostAddress == null || hostAddress.Count() == 0)
+				{
+					hostAddress = new BrIPAddress[1] { BrIPAddress.Any };
+				}
+				BrMIB mibSerialNumber = new OID_SerialNumber().Mib;
+				BrMIB brMIB = new OID_VendorID().Mib;
+				BrMIB brMIB2 = new OID_StatusDisplay().Mib;
+				BrMIB mibInterfaceMacAddress = new OID_InterfaceMacAddress().Mib;
+				BrMIB mibModelName = new OID_ModelName().Mib;
+				List<BrMIB> baseMibs = new List<BrMIB> { mibSerialNumber, brMIB, brMIB2, mibInterfaceMacAddress, mibModelName };
+				BrIPAddress[] array = hostAddress;
+				for (int i = 0; i < array.Length; i++)
+				{
+					BrIPAddress eachIpAddress = array[i];
+					if (!eachIpAddress.IsInternetwork || eachIpAddress.IsLoopback)
+					{
+						continue;
+					}
+					Task task = Task.Run(async delegate
+					{
+						IBrUdpSocket brUdpSocket = CreateUdpSocket();
+						try
+						{
+							brUdpSocket.SetSocketOption(BrSocketOptionLevel.Socket, BrSocketOptionName.ReceiveTimeout, _receive_wait_time);
+							brUdpSocket.SetSocketOption(BrSocketOptionLevel.IP, BrSocketOptionName.IpTimeToLive, 128);
+							brUdpSocket.SetSocketOption(BrSocketOptionLevel.Socket, BrSocketOptionName.Broadcast, 1);
+							brUdpSocket.Bind(eachIpAddress.ToString());
+							using (token.Register(delegate
+							{
+								brUdpSocket.Dispose();
+							}))
+							{
+								if (!token.IsCancellationRequested)
+								{
+									CancellationTokenSource cancellationTokenSourceForBroadcast = new CancellationTokenSource();
+									try
+									{
+										using (cancellationTokenSourceForBroadcast.Token.Register(delegate
+										{
+											brUdpSocket.Dispose();
+										}))
+										{
+											Task receiveTask = Task.Run(async delegate
+											{
+												while (!token.IsCancellationRequested && !cancellationTokenSourceForBroadcast.IsCancellationRequested)
+												{
+													string receiveAddressString = BrIPAddress.Any.ToString();
+													int portNumber = 0;
+													byte[] buffer = new byte[1024];
+													int num = brUdpSocket.ReceiveFrom(buffer, ref receiveAddressString, ref portNumber);
+													if (num > 1024)
+													{
+														break;
+													}
+													string receiveAddress2 = BrIPAddress.Parse(receiveAddressString).ToString();
+													if (IsAlreadyDiscoveredAddress(receiveAddress2))
+													{
+														continue;
+													}
+													byte[] destinationArray = new byte[num];
+													Array.Copy(buffer, destinationArray, num);
+													BrSnmpPacket brSnmpPacket = new BrSnmpPacket(destinationArray);
+													if (!brSnmpPacket.IsValidPacket() || brSnmpPacket.GetError() != 0)
+													{
+														continue;
+													}
+													BrNetworkDeviceInfo info2 = new BrNetworkDeviceInfo();
+													info2.IPAddress = receiveAddress2;
+													foreach (KeyValuePair<BrMIB, BrAsn1Node> result in brSnmpPacket.GetResults())
+													{
+														if (mibModelName.Equals(result.Key))
+														{
+															if (result.Value is BrAsn1OctetString brAsn1OctetString)
+															{
+																info2.ModelName = brAsn1OctetString.GetStringValue() ?? "";
+															}
+														}
+														else if (mibSerialNumber.Equals(result.Key))
+														{
+															if (result.Value is BrAsn1OctetString brAsn1OctetString2)
+															{
+																info2.SerialNumber = brAsn1OctetString2.GetStringValue() ?? "";
+															}
+														}
+														else if (mibInterfaceMacAddress.Equals(result.Key) && result.Value is BrAsn1OctetString brAsn1OctetString3)
+														{
+															string text2 = MakeMACAddressString(brAsn1OctetString3.GetValue());
+															if (!string.IsNullOrEmpty(text2))
+															{
+																info2.MACAddress = text2;
+															}
+														}
+													}
+													await Task.Run(delegate
+													{
+														ComplementNetworkDeviceInfo(info2, unicastTimeout, unicastRepeatCount, communityNameGet);
+													}).ConfigureAwait(continueOnCapturedContext: false);
+												}
+											});
+											foreach (BrIPAddress address in _searchAddresses)
+											{
+												int requestID = _requestID;
+												_requestID = requestID + 1;
+												BrSnmpPacket brSnmpPacket2 = new BrSnmpPacket(requestID, baseMibs, 0, communityNameGet);
+												byte[] sendPacket = brSnmpPacket2.ReadPacket();
+												for (int j = 0; j < broadcastRepeatCount; j++)
+												{
+													if (!token.IsCancellationRequested || !cancellationTokenSourceForBroadcast.IsCancellationRequested)
+													{
+														await Task.Run(delegate
+														{
+															try
+															{
+																if (!token.IsCancellationRequested || !cancellationTokenSourceForBroadcast.IsCancellationRequested)
+																{
+																	brUdpSocket.SendTo(sendPacket, address.ToString(), 161);
+																}
+															}
+															catch (Exception)
+															{
+															}
+														}).ConfigureAwait(continueOnCapturedContext: false);
+														receiveTask.Wait(broadcastTimeout, token);
+													}
+												}
+											}
+										}
+									}
+									finally
+									{
+										if (cancellationTokenSourceForBroadcast != null)
+										{
+											cancellationTokenSourceForBroadcast.Dispose();
+										}
+									}
+								}
+								brUdpSocket.Dispose();
+							}
+						}
+						finally
+						{
+							if (brUdpSocket != null)
+							{
+								brUdpSocket.Dispose();
+							}
+						}
+					});
+					list.Add(task);
+				}
+				foreach (Task item in list)
+				{
+					await item.ConfigureAwait(continueOnCapturedContext: false);
+				}
+			}
+			catch (Exception)
+			{
+			}
+		}
+
+		public virtual async Task EnumerateDevicesUnicastAddress(CancellationToken token, int unicastTimeout = 3000, int unicastRepeatCount = 3, string communityNameGet = "public")
+		{
+			try
+			{
+				List<Task> list = new List<Task>();
+				BrDns brDns = CreateDns();
+				string hostName = brDns.GetHostName();
+				BrIPAddress[] hostAddress = brDns.GetHostAddresses(hostName);
+				if (hostAddress == null || hostAddress.Count() == 0)
+				{
+					hostAddress = new BrIPAddress[1] { BrIPAddress.Any };
+				}
+				BrMIB mibSerialNumber = new OID_SerialNumber().Mib;
+				BrMIB brMIB = new OID_VendorID().Mib;
+				BrMIB brMIB2 = new OID_StatusDisplay().Mib;
+				BrMIB mibInterfaceMacAddress = new OID_InterfaceMacAddress().Mib;
+				BrMIB mibModelName = new OID_ModelName().Mib;
+				List<BrMIB> baseMibs = new List<BrMIB> { mibSerialNumber, brMIB, brMIB2, mibInterfaceMacAddress, mibModelName };
+				BrIPAddress[] array = hostAddress;
+				foreach (BrIPAddress eachIpAddress in array)
+				{
+					if (!eachIpAddress.IsInternetwork || eachIpAddress.IsLoopback)
+					{
+						continue;
+					}
+					foreach (BrIPAddress eachSearchAddress in _searchAddresses)
+					{
+						IBrUdpSocket socket = CreateUdpSocket();
+						socket.SetSocketOption(BrSocketOptionLevel.Socket, BrSocketOptionName.ReceiveTimeout, _receive_wait_time);
+						socket.SetSocketOption(BrSocketOptionLevel.IP, BrSocketOptionName.IpTimeToLive, 128);
+						socket.Bind(eachIpAddress.ToString());
+						Task item = Task.Run(delegate
+						{
+							using (socket)
+							{
+								using (token.Register(delegate
+								{
+									socket.Dispose();
+								}))
+								{
+									if (token.IsCancellationRequested)
+									{
+										return;
+									}
+									try
+									{
+										int requestID = _requestID;
+										_requestID = requestID + 1;
+										byte[] sendPacket = new BrSnmpPacket(requestID, baseMibs, 0, communityNameGet).ReadPacket();
+										socket.SendTo(sendPacket, eachSearchAddress.ToString(), 161);
+										while (!token.IsCancellationRequested)
+										{
+											string receiveAddressString = BrIPAddress.Any.ToString();
+											int portNumber = 0;
+											byte[] buffer = new byte[1024];
+											int num = socket.ReceiveFrom(buffer, ref receiveAddressString, ref portNumber);
+											if (num > 1024)
+											{
+												break;
+											}
+											string receiveAddress = BrIPAddress.Parse(receiveAddressString).ToString();
+											if (IsAlreadyDiscoveredAddress(receiveAddress))
+											{
+												continue;
+											}
+											byte[] bytes = new byte[num];
+											Array.Copy(buffer, bytes, num);
+											BrSnmpPacket brSnmpPacket = new BrSnmpPacket(bytes);
+											if (!brSnmpPacket.IsValidPacket() || brSnmpPacket.GetError() != 0)
+											{
+												continue;
+											}
+											BrNetworkDeviceInfo info = new BrNetworkDeviceInfo();
+											info.IPAddress = receiveAddress;
+											foreach (KeyValuePair<BrMIB, BrAsn1Node> result in brSnmpPacket.GetResults())
+											{
+												if (mibModelName.Equals(result.Key))
+												{
+													if (result.Value is BrAsn1OctetString brAsn1OctetString)
+													{
+														info.ModelName = brAsn1OctetString.GetStringValue() ?? "";
+													}
+												}
+												else if (mibSerialNumber.Equals(result.Key))
+												{
+													if (result.Value is BrAsn1OctetString brAsn1OctetString2)
+													{
+														info.SerialNumber = brAsn1OctetString2.GetStringValue() ?? "";
+													}
+												}
+												else if (mibInterfaceMacAddress.Equals(result.Key) && result.Value is BrAsn1OctetString brAsn1OctetString3)
+												{
+													string text = MakeMACAddressString(brAsn1OctetString3.GetValue());
+													if (!string.IsNullOrEmpty(text))
+													{
+														info.MACAddress = text;
+													}
+												}
+											}
+											ComplementNetworkDeviceInfo(info, unicastTimeout, unicastRepeatCount, communityNameGet);
+											break;
+										}
+									}
+									catch (Exception ex)
+									{
+										_ = ex.Message;
+									}
+								}
+							}
+						});
+						list.Add(item);
+						Thread.Sleep(100);
+					}
+				}
+				foreach (Task item2 in list)
+				{
+					await item2.ConfigureAwait(continueOnCapturedContext: false);
+				}
+			}
+			catch (Exception)
+			{
+			}
+		}
+
+		private void ComplementNetworkDeviceInfo(BrNetworkDeviceInfo deviceInfo, int timeoutMilliseconds = 1000, int repeatCount = 3, string communityNameGet = "public")
+		{
+			try
+			{
+				using (BrSnmpClient brSnmpClient = CreateSnmpClient())
+				{
+					if (brSnmpClient.Connect(deviceInfo.IPAddress))
+					{
+						List<MIBQueryObject> mibs = new List<MIBQueryObject>
+						{
+							_oidNodeName,
+							_oidLocation,
+							_oidPrintEngineType,
+							_oidScanSupport,
+							_oidFaxSupport,
+							_oidPhoenixSupport,
+							_oidVendorName,
+							_oidLanMac,
+							_oidWlanMac,
+							_oidWidiMac
+						};
+						CreateBrOID(brSnmpClient).EvaluateOIDs(mibs, timeoutMilliseconds, repeatCount, communityNameGet);
+						if (!_oidVendorName.IsEvaluated())
+						{
+							return;
+						}
+						deviceInfo.VendorName = _oidVendorName.GetValue() ?? "";
+						if (!_oidNodeName.IsEvaluated())
+						{
+							return;
+						}
+						deviceInfo.NodeName = _oidNodeName.GetValue() ?? "";
+						if (!_oidLocation.IsEvaluated())
+						{
+							return;
+						}
+						deviceInfo.Location = _oidLocation.GetValue() ?? "";
+						if (!_oidPrintEngineType.IsEvaluated())
+						{
+							return;
+						}
+						int? value = _oidPrintEngineType.GetValue();
+						if (value.HasValue)
+						{
+							deviceInfo.PrinterType = (BrPrinterModelType)value.Value;
+							deviceInfo.PrintSupport = deviceInfo.PrinterType != BrPrinterModelType.UNKNOWN;
+						}
+						else
+						{
+							deviceInfo.PrinterType = BrPrinterModelType.UNDEFINED;
+							deviceInfo.PrintSupport = false;
+						}
+						if (!_oidScanSupport.IsEvaluated())
+						{
+							return;
+						}
+						deviceInfo.ScanSupport = _oidScanSupport.GetValue() ?? false;
+						if (!_oidFaxSupport.IsEvaluated())
+						{
+							return;
+						}
+						deviceInfo.FaxSupport = _oidFaxSupport.GetValue() ?? false;
+						if (!_oidPhoenixSupport.IsEvaluated())
+						{
+							return;
+						}
+						deviceInfo.DataControlSupport = _oidPhoenixSupport.GetValue() ?? false;
+						deviceInfo.QueryControlSupport = true;
+						if (!_oidLanMac.IsEvaluated() || !_oidWlanMac.IsEvaluated() || !_oidWidiMac.IsEvaluated())
+						{
+							return;
+						}
+						deviceInfo.AllNICMacAddresses = new List<string>();
+						string mac = MakeMACAddressString(_oidLanMac.GetValue());
+						if (!string.IsNullOrEmpty(mac))
+						{
+							deviceInfo.AllNICMacAddresses.Add(mac);
+						}
+						string mac2 = MakeMACAddressString(_oidWlanMac.GetValue());
+						if (!string.IsNullOrEmpty(mac2))
+						{
+							deviceInfo.AllNICMacAddresses.Add(mac2);
+						}
+						string mac3 = MakeMACAddressString(_oidWidiMac.GetValue());
+						if (!string.IsNullOrEmpty(mac3))
+						{
+							deviceInfo.AllNICMacAddresses.Add(mac3);
+						}
+						if (_callback != null)
+						{
+							_callback(deviceInfo);
+							AddAsDiscoveredAddress(deviceInfo.IPAddress);
+						}
+					}
+				}
+			}
+			catch (Exception ex)
+			{
+				_ = ex.Message;
+			}
+		}
+
+		protected virtual BrSnmpClient CreateSnmpClient()
+		{
+			return new BrNetworkSnmpClient();
+		}
+
+		protected virtual BrOID CreateBrOID(BrSnmpClient client)
+		{
+			return new BrOID(client);
+		}
+
+		protected virtual IBrUdpSocket CreateUdpSocket()
+		{
+			return Norvirex.Environment.Current.NetworkClientFactory.CreateUdpSocket(BrAddressFamily.InterNetwork, BrSocketType.Dgram, BrProtocolType.Udp);
+		}
+
+		protected virtual BrDns CreateDns()
+		{
+			return Norvirex.Environment.Current.NetworkClientFactory.CreateDns();
+		}
+
+		/// <summary>
+		/// 指定IPアドレス、もしくは、指定MACアドレスが、指定ノード名と対になっているかを判定する
+		/// </summary>
+		/// <param name="ipAddress">指定IPアドレス</param>
+		/// <param name="nodeName">ノード名</param>
+		/// <param name="currentIPAddressforNodeName">指定IPアドレスが見つからず、入力としたノード名から対になるIPアドレスを取得できた場合は取得したアドレス</param>
+		/// <param name="macAddresses">指定IPアドレスに対応する物理アドレス</param>
+		public static bool ValidateUniqueDeviceConnection(string ipAddress, string nodeName, List<string> macAddresses, out string currentIPAddressforNodeName, string communityNameGet = "public")
+		{
+			if (CheckIfTargetDeviceExists(ipAddress, nodeName, macAddresses, communityNameGet))
+			{
+				currentIPAddressforNodeName = ipAddress;
+				return true;
+			}
+			if (!string.IsNullOrEmpty(nodeName))
+			{
+				BrDns brDns = Norvirex.Environment.Current.NetworkClientFactory.CreateDns();
+				BrIPAddress[] hostAddresses = brDns.GetHostAddresses(nodeName);
+				foreach (BrIPAddress bRIPAddress in hostAddresses)
+				{
+					if (bRIPAddress.IsInternetwork)
+					{
+						string text = bRIPAddress.ToString();
+						if (CheckIfTargetDeviceExists(text, nodeName, macAddresses, communityNameGet))
+						{
+							currentIPAddressforNodeName = text;
+							return true;
+						}
+					}
+				}
+			}
+			if (FindMatchingDeviceWithSpecifiedMACAddresses(macAddresses, out currentIPAddressforNodeName))
+			{
+				return true;
+			}
+			currentIPAddressforNodeName = null;
+			return false;
+		}
+
+		/// <summary>
+		/// 指定IPアドレスが指定ノード名と対になっているかを判定する
+		/// </summary>
+		/// <param name="ipAddress">指定IPアドレス</param>
+		/// <param name="nodeName">ノード名</param>
+		/// <param name="currentIPAddressforNodeName">指定IPアドレスが見つからず、入力としたノード名から対になるIPアドレスを取得できた場合は取得したアドレス</param>
+		public static bool ValidateDeviceConnection(string ipAddress, string nodeName, out string currentIPAddressforNodeName, string communityNameGet = "public")
+		{
+			if (CheckIfTargetDeviceExists(ipAddress, nodeName, null, communityNameGet))
+			{
+				currentIPAddressforNodeName = ipAddress;
+				return true;
+			}
+			if (!string.IsNullOrEmpty(nodeName))
+			{
+				BrDns brDns = Norvirex.Environment.Current.NetworkClientFactory.CreateDns();
+				BrIPAddress[] hostAddresses = brDns.GetHostAddresses(nodeName);
+				foreach (BrIPAddress bRIPAddress in hostAddresses)
+				{
+					if (bRIPAddress.IsInternetwork)
+					{
+						string text = bRIPAddress.ToString();
+						if (CheckIfTargetDeviceExists(text, nodeName, null, communityNameGet))
+						{
+							currentIPAddressforNodeName = text;
+							return true;
+						}
+					}
+				}
+			}
+			currentIPAddressforNodeName = null;
+			return false;
+		}
+
+		private static bool CheckIfTargetDeviceExists(string ipAddress, string nodeName, List<string> macAddresses = null, string communityNameGet = "public")
+		{
+			if (!string.IsNullOrEmpty(ipAddress) && BrIPAddress.TryParse(ipAddress, out var ipAddress2))
+			{
+				using (BrNetworkSnmpClient brNetworkSnmpClient = new BrNetworkSnmpClient())
+				{
+					if (brNetworkSnmpClient.Connect(ipAddress2.ToString()))
+					{
+						if (string.IsNullOrEmpty(nodeName) || macAddresses == null)
+						{
+							return true;
+						}
+						BrOID brOID = new BrOID(brNetworkSnmpClient);
+						if (macAddresses != null)
+						{
+							OID_LanMac oID_LanMac = new OID_LanMac();
+							OID_WlanMac oID_WlanMac = new OID_WlanMac();
+							OID_WidiMac oID_WidiMac = new OID_WidiMac();
+							List<MIBQueryObject> list = new List<MIBQueryObject>();
+							list.Add(oID_LanMac);
+							list.Add(oID_WlanMac);
+							list.Add(oID_WidiMac);
+							brOID.EvaluateOIDs(list, 1000, 3, communityNameGet);
+							if (oID_LanMac.IsEvaluated())
+							{
+								string value = MakeMACAddressString(oID_LanMac.GetValue());
+								if (macAddresses.Where((string e) => string.Equals(e, value, StringComparison.CurrentCultureIgnoreCase)).Count() > 0)
+								{
+									return true;
+								}
+							}
+							if (oID_WlanMac.IsEvaluated())
+							{
+								string value = MakeMACAddressString(oID_WlanMac.GetValue());
+								if (macAddresses.Where((string e) => string.Equals(e, value, StringComparison.CurrentCultureIgnoreCase)).Count() > 0)
+								{
+									return true;
+								}
+							}
+							if (oID_WidiMac.IsEvaluated())
+							{
+								string value = MakeMACAddressString(oID_WidiMac.GetValue());
+								if (macAddresses.Where((string e) => string.Equals(e, value, StringComparison.CurrentCultureIgnoreCase)).Count() > 0)
+								{
+									return true;
+								}
+							}
+						}
+						OID_NodeName oID_NodeName = new OID_NodeName();
+						List<MIBQueryObject> list2 = new List<MIBQueryObject>();
+						list2.Add(oID_NodeName);
+						brOID.EvaluateOIDs(list2, 1000, 3, communityNameGet);
+						if (oID_NodeName.IsEvaluated())
+						{
+							string value = oID_NodeName.GetValue();
+							if (nodeName.Equals(value))
+							{
+								return true;
+							}
+						}
+					}
+				}
+			}
+			return false;
+		}
+
+		private static string MakeMACAddressString(byte[] mac)
+		{
+			if (mac != null && mac.Length == 6)
+			{
+				return $"{mac[0]:X2}:{mac[1]:X2}:{mac[2]:X2}:{mac[3]:X2}:{mac[4]:X2}:{mac[5]:X2}";
+			}
+			return null;
+		}
+
+		/// <summary>
+		/// 指定MACアドレスに該当するIPアドレスを見つける
+		/// </summary>
+		private static bool FindMatchingDeviceWithSpecifiedMACAddresses(List<string> macAddresses, out string ipAddress)
+		{
+			string ipaddr = null;
+			CancellationTokenSource cancellationTokenSource = new CancellationTokenSource();
+			new BrNetworkDeviceEnumerator(null, delegate (BrNetworkDeviceInfo deviceInfo)
+			{
+				if (string.IsNullOrEmpty(ipaddr))
+				{
+					foreach (string macAddress in macAddresses)
+					{
+						if (deviceInfo.AllNICMacAddresses.Where((string mac) => string.Equals(macAddress, mac, StringComparison.CurrentCultureIgnoreCase)).Count() > 0)
+						{
+							cancellationTokenSource.Cancel();
+							ipaddr = deviceInfo.IPAddress;
+							break;
+						}
+					}
+				}
+			}, false)
+			{
+				_receive_wait_time = 5000
+			}.EnumerateDevices(cancellationTokenSource.Token).Wait(5000);
+			ipAddress = ipaddr;
+			return !string.IsNullOrEmpty(ipAddress);
+		}
+
+		public delegate void BrNetworkDeviceFoundCallback(BrNetworkDeviceInfo deviceInfo);
+	}
+}

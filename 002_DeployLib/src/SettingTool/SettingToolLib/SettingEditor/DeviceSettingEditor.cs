@@ -1,0 +1,16 @@
+using System.IO;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+using Newtonsoft.Json.Schema;
+
+namespace DeployLib
+{
+    public class DeviceSettingEditor
+    {
+        private FileInfo _jsonSchema;
+
+        public DeviceSettingEditor(string jsonSchema, string jsonPath = null)
+        {
+        }
+    }
+}

@@ -1,0 +1,11 @@
+namespace LocalFirmUpdateTool.App.Model
+{
+	public enum UpdateProgressState
+	{
+		Waitinig,
+		Confirming,
+		Updating,
+		Finished,
+		ErrorOccured
+	}
+}

@@ -1,0 +1,12 @@
+namespace LocalFirmUpdateTool.App.Model
+{
+    public enum UpdateProgressState
+    {
+        Waitinig,
+        Confirming,
+        Updating,
+        Finished,
+        ErrorOccured,
+        Checking
+    }
+}
