@@ -1,0 +1,8 @@
+using System.Windows;
+
+namespace LocalFirmUpdateTool.App
+{
+	public partial class App : Application
+	{
+	}
+}
