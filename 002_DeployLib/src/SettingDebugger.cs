@@ -152,7 +152,7 @@ namespace DeployLib
 		private static string GetInterfaceInfo(DeviceProfile devProf)
 		{
 			string retInfo = string.Empty;
-			if (devProf.Interface.Connection == InterfaceInfo.ConnectionType.USB)
+			if (devProf.Interface.Connection == DeviceInterface.ConnectionType.USB)
 			{
 				retInfo = "USB";
 			}

@@ -17,6 +17,11 @@ namespace StandInPrinter
 		/// <summary>The device (admin) password.</summary>
 		public string Password { get; set; } = "initpass";
 
+		// Raw print port (issue 6)
+
+		/// <summary>The bytes received on tcp 9100, one entry per connection (lock it to read while the device runs).</summary>
+		public List<byte[]> RawPortReceived { get; } = new List<byte[]>();
+
 		public static DeviceDescription Load(string path)
 		{
 			return JsonSerializer.Deserialize<DeviceDescription>(File.ReadAllText(path));

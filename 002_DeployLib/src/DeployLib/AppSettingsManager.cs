@@ -67,7 +67,7 @@ namespace DeployLib
 				try
 				{
 					var fInfo = new FileInfo(jsonFilePath);
-					using (FileStream fs = fInfo.Open(FileMode.OpenOrCreate, FileAccess.Write))
+					using (FileStream fs = fInfo.Open(FileMode.Create, FileAccess.Write))
 					using (StreamWriter sw = new StreamWriter(fs))
 					using (JsonWriter jsonWriter = new JsonTextWriter(sw))
 					{

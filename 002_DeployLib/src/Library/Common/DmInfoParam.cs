@@ -505,7 +505,7 @@ namespace DeployLib
                     var s = ((char)Convert.ToByte(input.Substring(i, 2), 16)).ToString();
                     builder.Append(s);
                 }
-                return builder.ToString();
+                return Encoding.UTF8.GetString(Encoding.Latin1.GetBytes(builder.ToString()));
             }
         }
 
@@ -537,7 +537,7 @@ namespace DeployLib
                     builder.Append(s);
                 }
 
-                if (int.TryParse(builder.ToString(), out int value))
+                if (int.TryParse(Encoding.UTF8.GetString(Encoding.Latin1.GetBytes(builder.ToString())), out int value))
                 {
                     return value;
                 }

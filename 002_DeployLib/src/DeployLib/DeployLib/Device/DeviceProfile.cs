@@ -227,7 +227,7 @@ namespace DeployLib
 
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            return StringComparer.OrdinalIgnoreCase.GetHashCode(this.SerialNumber ?? string.Empty);
         }
 
         public bool Equals(DeviceProfile profile)

@@ -1551,7 +1551,7 @@ namespace DeployLib
 									{
 										devicePass = BrCharacterSetUtil.Convert(target, cs);
 									}
-									var ocPwVerify = new OID_PasswordVerify(devicePass);
+									var ocPwVerify = new BrOIDSetter.OID_PasswordVerify(devicePass);
 
 									new BrOIDSetter(snmpClient).UpdateOIDs(
 										new List<BrOIDSetter.MIBSetObject> { ocPwVerify }, 1000, 3, CommunityNameSet);
@@ -1561,7 +1561,7 @@ namespace DeployLib
 										SettingDebugger.Instance[devProf].WriteLine(SettingLogger.LogLevel.Debug,
 											string.Format("[DeviceSearcher] State : {0}", ocPwVerify.State)).Wait();
 
-										return ocPwVerify.State == BrOIDSetter.FunctionState.Ok;
+										return ocPwVerify.State == BrOIDSetter.FunctionState.Success;
 									}
 									else
 									{
@@ -1640,7 +1640,7 @@ namespace DeployLib
 									}
 
 									// トークンをセットする
-									OID_DeviceNegotiationConfirmPassword ocNegConfirmPassword = new OID_DeviceNegotiationConfirmPassword(result);
+									BrOIDSetter.OID_DeviceNegotiationConfirmPassword ocNegConfirmPassword = new BrOIDSetter.OID_DeviceNegotiationConfirmPassword(result);
 									new BrOIDSetter(snmpClient).UpdateOIDs(
 											new List<BrOIDSetter.MIBSetObject> { ocNegConfirmPassword }, 1000, 3, CommunityNameSet);
 
@@ -1649,7 +1649,7 @@ namespace DeployLib
 										SettingDebugger.Instance[devProf].WriteLine(SettingLogger.LogLevel.Debug,
 											string.Format("[DeviceSearcher] State : {0}", ocNegConfirmPassword.State)).Wait();
 
-										return ocNegConfirmPassword.State == BrOIDSetter.FunctionState.Ok;
+										return ocNegConfirmPassword.State == BrOIDSetter.FunctionState.Success;
 									}
 									else
 									{
@@ -1762,7 +1762,7 @@ namespace DeployLib
 										throw new Exception();
 									}
 
-									return ocNegChgPass.State == BrOIDSetter.FunctionState.Ok;
+									return ocNegChgPass.State == BrOIDSetter.FunctionState.Success;
 								}
 								
 								var ocNegotiationEncryptVer = new OID_DeviceNegotiationEncryptVer();
@@ -1803,7 +1803,7 @@ namespace DeployLib
 									SettingDebugger.Instance[devProf].WriteLine(SettingLogger.LogLevel.Debug,
 										string.Format("[DeviceSearcher] State : {0}", ocNegChgPass.State)).Wait();
 
-									return ocNegChgPass.State == BrOIDSetter.FunctionState.Ok;
+									return ocNegChgPass.State == BrOIDSetter.FunctionState.Success;
 								}
 								
 								// パスワードをデバイスの文字セット情報から引いたcodeに変換してパスワード設定
@@ -1817,7 +1817,7 @@ namespace DeployLib
 									devicePass = BrCharacterSetUtil.Convert(target, cs);
 								}
 								{
-									var ocNegConfirmPassword = new OID_Password(devicePass);
+									var ocNegConfirmPassword = new BrOIDSetter.OID_Password(devicePass);
 									new BrOIDSetter(snmpClient).UpdateOIDs(
 										new List<BrOIDSetter.MIBSetObject> { ocNegConfirmPassword }, 1000, 3, CommunityNameSet);
 
@@ -1830,7 +1830,7 @@ namespace DeployLib
 									SettingDebugger.Instance[devProf].WriteLine(SettingLogger.LogLevel.Debug,
 										string.Format("[DeviceSearcher] State : {0}", ocNegConfirmPassword.State)).Wait();
 
-									return ocNegConfirmPassword.State == BrOIDSetter.FunctionState.Ok;
+									return ocNegConfirmPassword.State == BrOIDSetter.FunctionState.Success;
 								}
 							}
 							else

@@ -55,9 +55,9 @@ namespace LocalFirmUpdateTool.Core.FirmUpdate
 
             switch (result.Result)
             {
-                case SendResult.ResultType.OK: return (true, FirmUpdateError.None);
-                case SendResult.ResultType.CancelWait: return (false, FirmUpdateError.Canceled);
-                case SendResult.ResultType.NG: 
+                case SendResult.ResultType.Done: return (true, FirmUpdateError.None);
+                case SendResult.ResultType.Canceled: return (false, FirmUpdateError.Canceled);
+                case SendResult.ResultType.Error: 
                 default: return (false, FirmUpdateError.Other);
             }
         }
@@ -133,7 +133,7 @@ namespace LocalFirmUpdateTool.Core.FirmUpdate
                 var afterStart = asc2Num.Substring(iStart);
 
                 var en = "\0";
-                var ienEnd = afterStart.IndexOf(en);
+                var ienEnd = afterStart.IndexOf(en, StringComparison.Ordinal);
                 name = afterStart.Substring(0, ienEnd);
             }
             catch
