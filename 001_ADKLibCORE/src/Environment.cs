@@ -6,5 +6,17 @@ namespace Norvirex
 	public class Environment
 	{
 		public static Environment Current { get; } = new Environment();
+
+		/// <summary>The Phoenix control of a device (capabilities, its own session).</summary>
+		public DataControl.IBrPhoenixControl CreatePhoenixControl(string nodeName, string userAgent)
+		{
+			return new DataControl.BrPhoenixControlImpl(nodeName, userAgent).init();
+		}
+
+		/// <summary>The Phoenix control whose calls take a session (DPK, data port, action).</summary>
+		public DataControl.IBrNewPhoenixControl CreateNewPhoenixControl(DataControl.IBrSerioControlConfig config)
+		{
+			return new DataControl.BrNewPhoenixControl(config);
+		}
 	}
 }

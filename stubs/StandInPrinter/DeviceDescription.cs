@@ -17,6 +17,32 @@ namespace StandInPrinter
 		/// <summary>The device (admin) password.</summary>
 		public string Password { get; set; } = "initpass";
 
+		// Phoenix HTTP API (issue 4): capabilities, kept DPK settings and status, data port, action, received faxes
+
+		/// <summary>Phoenix capabilities: element (dpk, data_port, action) to supported.</summary>
+		public Dictionary<string, bool> PhoenixCapabilities { get; set; } = new Dictionary<string, bool> { ["dpk"] = true, ["data_port"] = true, ["action"] = true };
+
+		/// <summary>The constrained attribute of a capability element ("capabilities" for the root), where it has one.</summary>
+		public Dictionary<string, string> PhoenixConstrained { get; set; } = new Dictionary<string, string>();
+
+		/// <summary>The kept DPK settings: the last package applied without error, as sent (null: none yet).</summary>
+		public byte[] DpkSettings { get; set; }
+
+		/// <summary>The kind of DpkSettings: JSON, DPK (a ZIP holding the .json) or EDPK.</summary>
+		public string DpkSettingsType { get; set; } = "JSON";
+
+		/// <summary>The code dpk/status answers, set by each apply: the DPK error codes (0 Success, 7 DataError, 8 UnpackError, ...).</summary>
+		public int DpkStatus { get; set; }
+
+		/// <summary>Received faxes: image id to TIFF bytes (base64 in the JSON); confirmed ones leave.</summary>
+		public Dictionary<string, byte[]> Faxes { get; set; } = new Dictionary<string, byte[]>();
+
+		/// <summary>Reboots done (Phoenix action).</summary>
+		public int RebootCount { get; set; }
+
+		/// <summary>The bytes posted to the Phoenix data port, one entry per post.</summary>
+		public List<byte[]> DataPortReceived { get; } = new List<byte[]>();
+
 		public static DeviceDescription Load(string path)
 		{
 			return JsonSerializer.Deserialize<DeviceDescription>(File.ReadAllText(path));

@@ -26,6 +26,7 @@ namespace StandInPrinter
 			try
 			{
 				// services.Add(new ...(printer)) lines, one per service
+				printer.services.Add(new PhoenixHttpService(printer));
 			}
 			catch
 			{

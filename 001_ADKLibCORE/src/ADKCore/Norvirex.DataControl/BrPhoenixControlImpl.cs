@@ -825,7 +825,7 @@ namespace Norvirex.DataControl
             try
             {
                 int sessionId = this.getSessionIdOrException();//getSessonId
-                Uri uri = URL_DPK_STATUS(); //this is a URL which will Get
+                Uri uri = URL_ACTION(); //this is a URL which will Get
                 uri = BrTool.Set(uri, "session_id", sessionId.ToString());//SetPATH SESSION_ID in the URI
                 uri = BrTool.Set(uri, "type", GetActionString(action));//Set action type in the URI
                 using (BrHttpResponse response = await this.ExecutePost(this.createSettingRequestFactory(null), uri, null).ConfigureAwait(false))

@@ -1,0 +1,7 @@
+namespace Norvirex.DataControl
+{
+    public enum BrAction
+    {
+        Reboot,
+    }
+}

@@ -1,0 +1,6 @@
+namespace Norvirex.DataControl
+{
+    public class BrJsonObject
+    {
+    }
+}

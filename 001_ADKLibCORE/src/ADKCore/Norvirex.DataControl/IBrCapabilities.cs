@@ -1,0 +1,9 @@
+namespace Norvirex.DataControl
+{
+    public interface IBrCapabilities
+    {
+        bool SupportDPK();
+        bool SupportDataPort();
+        bool SupportAction();
+    }
+}

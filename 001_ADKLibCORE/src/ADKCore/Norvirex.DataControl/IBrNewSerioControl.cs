@@ -1,0 +1,9 @@
+using System.Threading.Tasks;
+
+namespace Norvirex.DataControl
+{
+    public interface IBrNewSerioControl
+    {
+        Task<IBrSessionControl> CreateSessionControl();
+    }
+}

@@ -1,0 +1,9 @@
+using System.Threading.Tasks;
+
+namespace Norvirex.DataControl
+{
+    public interface IBrPhoenixControl
+    {
+        Task<IBrCapabilities> ExecuteGetMfpCapabilities();
+    }
+}

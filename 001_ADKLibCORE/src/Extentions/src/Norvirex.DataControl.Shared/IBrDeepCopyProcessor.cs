@@ -1,0 +1,7 @@
+namespace Norvirex.DataControl
+{
+    interface IBrDeepCopyProcessor
+    {
+        T DeepCopyProcess<T>(T origin);
+    }
+}
