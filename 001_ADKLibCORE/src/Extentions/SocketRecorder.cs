@@ -205,7 +205,7 @@ namespace Norvirex.IO
                 if (_direction != SocketDirection.Receive || CurrentReceivedFile == null)
                 {
                     _direction = SocketDirection.Receive;
-                    CurrentReceivedFile = SaveDirectory.CreateNewFile("Receive_" + Count + ".cache");
+                    CurrentReceivedFile = SaveDirectory.CreateNewFile("Receive_" + Count + ".basedata");
                 }
 
                 using (var outputStream = CurrentReceivedFile.Open(BrFileMode.Open))

@@ -160,7 +160,7 @@ namespace Norvirex.IO
                     return Encoding.UTF8.GetBytes(okcmd, 0, okcmd.Length, buffer, byteOffset);
                 }
 
-                if (ReceiveDataSetDir != null)
+                if (ReceiveDataSetDir != null && _direction != SocketRecorder.SocketDirection.Receive)
                 {
                     _direction = SocketRecorder.SocketDirection.Receive;
                     var file = ReceiveDataSetDir.GetFile("Receive_" + datacount + ".basedata");
@@ -187,7 +187,7 @@ namespace Norvirex.IO
                     return Encoding.UTF8.GetBytes(okcmd, 0, okcmd.Length, buffer, 0);
                 }
 
-                if (ReceiveDataSetDir != null)
+                if (ReceiveDataSetDir != null && _direction != SocketRecorder.SocketDirection.Receive)
                 {
                     _direction = SocketRecorder.SocketDirection.Receive;
                     var file = ReceiveDataSetDir.GetFile("Receive_" + datacount + ".basedata");

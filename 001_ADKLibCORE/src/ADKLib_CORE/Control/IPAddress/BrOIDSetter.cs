@@ -73,7 +73,7 @@ namespace Norvirex.Common.DeviceControl
 				{
 					if (mResult != null)
 					{
-						if (mResult.State == BrSnmpResult.SnmpState.Success)
+						if (mResult.State == BrSnmpResult.SnmpState.SuccessRequest)
 						{
 							return FunctionState.Success;
 						}
@@ -123,7 +123,7 @@ namespace Norvirex.Common.DeviceControl
 			{
 				if (mResult != null)
 				{
-					if (mResult.State == BrSnmpResult.SnmpState.Success
+					if (mResult.State == BrSnmpResult.SnmpState.SuccessRequest
 						|| mResult.State == BrSnmpResult.SnmpState.ErrorRequestNoSuchName
 						|| mResult.State == BrSnmpResult.SnmpState.ErrorRequestFailed)
 					{

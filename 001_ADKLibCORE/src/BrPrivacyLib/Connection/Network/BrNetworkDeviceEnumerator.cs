@@ -22,26 +22,6 @@ namespace Norvirex.Connection.Network
 
 		private BrNetworkDeviceFoundCallback _callback;
 
-		private OID_PrintEngineType _oidPrintEngineType = new OID_PrintEngineType();
-
-		private OID_ScanSupport _oidScanSupport = new OID_ScanSupport();
-
-		private OID_FaxSupport _oidFaxSupport = new OID_FaxSupport();
-
-		private OID_PhoenixSupport _oidPhoenixSupport = new OID_PhoenixSupport();
-
-		private OID_NodeName _oidNodeName = new OID_NodeName();
-
-		private OID_Location _oidLocation = new OID_Location();
-
-		private OID_VendorName _oidVendorName = new OID_VendorName();
-
-		private OID_LanMac _oidLanMac = new OID_LanMac();
-
-		private OID_WlanMac _oidWlanMac = new OID_WlanMac();
-
-		private OID_WidiMac _oidWidiMac = new OID_WidiMac();
-
 		private int _receive_wait_time = RECEIVE_WAIT_TIME;
 
 		private object _lockObj = new object();
@@ -510,6 +490,16 @@ namespace Norvirex.Connection.Network
 
 		private void ComplementNetworkDeviceInfo(BrNetworkDeviceInfo deviceInfo, int timeoutMilliseconds = 1000, int repeatCount = 3, string communityNameGet = "public")
 		{
+			OID_PrintEngineType _oidPrintEngineType = new OID_PrintEngineType();
+			OID_ScanSupport _oidScanSupport = new OID_ScanSupport();
+			OID_FaxSupport _oidFaxSupport = new OID_FaxSupport();
+			OID_PhoenixSupport _oidPhoenixSupport = new OID_PhoenixSupport();
+			OID_NodeName _oidNodeName = new OID_NodeName();
+			OID_Location _oidLocation = new OID_Location();
+			OID_VendorName _oidVendorName = new OID_VendorName();
+			OID_LanMac _oidLanMac = new OID_LanMac();
+			OID_WlanMac _oidWlanMac = new OID_WlanMac();
+			OID_WidiMac _oidWidiMac = new OID_WidiMac();
 			try
 			{
 				using (BrSnmpClient brSnmpClient = CreateSnmpClient())

@@ -504,6 +504,7 @@ namespace Norvirex.Common.DeviceControl
                 {
                     mResult = new BrSnmpResult();
                     mResult.State = result.State;
+                    mResult.CharSet = result.CharSet;
                 }
                 if (result.State != BrSnmpResult.SnmpState.ErrorRequestNoSuchName && result.State != BrSnmpResult.SnmpState.SuccessRequest)
                 {
