@@ -17,6 +17,21 @@ namespace StandInPrinter
 		/// <summary>The device (admin) password.</summary>
 		public string Password { get; set; } = "initpass";
 
+		// SNMP agent (udp 161): communities, the network identity, and OID values over OidTable's defaults
+		public string SnmpGetCommunity { get; set; } = "public";
+
+		public string SnmpSetCommunity { get; set; } = "internal";
+
+		/// <summary>The MAC of the LAN interface; the WLAN and Wi-Fi Direct ones follow it (last byte + 1, + 2).</summary>
+		public string MacAddress { get; set; } = "00:80:77:00:00:01";
+
+		public string NodeName { get; set; } = "BRN008077000001";
+
+		public string Location { get; set; } = "";
+
+		/// <summary>OID values over the defaults of OidTable, by dotted OID (a scalar's with ".0").</summary>
+		public Dictionary<string, OidValue> Oids { get; set; }
+
 		public static DeviceDescription Load(string path)
 		{
 			return JsonSerializer.Deserialize<DeviceDescription>(File.ReadAllText(path));

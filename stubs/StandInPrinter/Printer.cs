@@ -14,9 +14,15 @@ namespace StandInPrinter
 
 		public string Address => this.Device.Address;
 
+		/// <summary>The device's OID table (SNMP, PJL DMINFO).</summary>
+		public OidTable Oids { get; }
+
+		public SnmpAgent Snmp { get; private set; }
+
 		private Printer(DeviceDescription device)
 		{
 			this.Device = device;
+			this.Oids = new OidTable(device);
 		}
 
 		/// <summary>Starts every service of the device on its address.</summary>
@@ -26,6 +32,7 @@ namespace StandInPrinter
 			try
 			{
 				// services.Add(new ...(printer)) lines, one per service
+				printer.services.Add(printer.Snmp = new SnmpAgent(printer));
 			}
 			catch
 			{
