@@ -18,5 +18,8 @@ namespace Norvirex
 		{
 			return new DataControl.BrNewPhoenixControl(config);
 		}
+
+		/// <summary>Creates the sockets and DNS of the SDK; replaceable (e.g. by SocketRecorder / StubSocket factories).</summary>
+		public Norvirex.IO.IBrNetworkClientFactory NetworkClientFactory { get; set; } = new Norvirex.IO.BrNetworkClientFactory();
 	}
 }
