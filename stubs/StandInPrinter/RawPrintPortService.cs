@@ -1,10 +1,12 @@
 // Part of the stand-in printer (not product code): the raw print port, tcp 9100 of the device's address.
 // It keeps every byte of each connection (DeviceDescription.RawPortReceived, one entry per connection) and
-// answers the PJL queries among them, each reply ended by "\r\n\f": @PJL ECHO. When a job that was answered
+// answers the PJL queries among them, each reply ended by "\r\n\f": @PJL ECHO, @PJL DMINFO (PML get and set on
+// the device's OID table) and @PJL DINQUIRE of an OID. When a job that was answered
 // ends (its closing UEL), the device closes its sending side, so the host reads the end of the reply.
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
@@ -18,12 +20,14 @@ namespace StandInPrinter
 		private const string ReplyEnd = "\r\n\f";
 
 		private readonly DeviceDescription device;
+		private readonly OidTable oids;
 		private readonly TcpListener listener;
 		private readonly List<Socket> clients = new List<Socket>();
 
 		public RawPrintPortService(Printer printer)
 		{
 			this.device = printer.Device;
+			this.oids = printer.Oids;
 			this.listener = new TcpListener(IPAddress.Parse(printer.Address), 9100);
 			this.listener.Start();
 			Task.Run(this.Serve);
@@ -108,6 +112,8 @@ namespace StandInPrinter
 			}
 		}
 
+		private static readonly string[] MibPrefixes = { "1.3.6.1.4.1.2435.", "1.3.6.1.2.1.", "1.3.6.1.4.1.1240.", "1.3.6.1.4.1.11." };
+
 		/// <summary>The reply to one PJL line (without its "\r\n\f"), or null for a line that asks nothing.</summary>
 		private string Answer(string line)
 		{
@@ -115,7 +121,59 @@ namespace StandInPrinter
 			{
 				return line;
 			}
+			if (line.StartsWith("@PJL DMINFO ASCIIHEX=\""))
+			{
+				return this.DmInfo(Convert.FromHexString(line.Substring(22).TrimEnd('"')));
+			}
+			if (line.StartsWith("@PJL DINQUIRE "))
+			{
+				string name = line.Substring(14).Trim();
+				OidValue value = this.Find(name);
+				string text = value == null ? "?" : value.Integer != null ? value.Integer.ToString() : "\"" + Encoding.UTF8.GetString(value.GetBytes()) + "\"";
+				return line + "\r\n" + text;
+			}
 			return null;
+		}
+
+		/// <summary>A table value by OID; the PJL table names scalars without their ".0".</summary>
+		private OidValue Find(string oid)
+		{
+			return this.oids.Get(oid) ?? this.oids.Get(oid + ".0");
+		}
+
+		/// <summary>
+		/// One PML request: command (00 get, 04 set), MIB prefix flag, arc count, arcs (2 bytes each), and for a set
+		/// the value (type, length, bytes). Reply: 80 / 84, error (00 ok, 83 unknown OID, 84 not writable), the OID part,
+		/// and the value; a value goes as type 14 with the text of an integer or the bytes of a string.
+		/// </summary>
+		private string DmInfo(byte[] request)
+		{
+			int count = request[2];
+			int end = 3 + 2 * count;
+			string oid = MibPrefixes[request[1]] + string.Join(".", Enumerable.Range(0, count).Select(i => request[3 + 2 * i] << 8 | request[4 + 2 * i]));
+			string oidPart = Convert.ToHexString(request, 1, end - 1);
+			OidValue value = this.Find(oid);
+			bool set = request[0] == 0x04;
+			string reply = set ? "84" : "80";
+			if (value == null)
+			{
+				return reply + "83" + oidPart;
+			}
+			if (!set)
+			{
+				byte[] bytes = value.Integer != null ? Encoding.ASCII.GetBytes(value.Integer.ToString()) : value.GetBytes();
+				return reply + "00" + oidPart + "14" + bytes.Length.ToString("X2") + Convert.ToHexString(bytes);
+			}
+			if (!value.Writable)
+			{
+				return reply + "84" + oidPart;
+			}
+			byte[] data = request.Skip(end + 2).Take(request[end + 1]).ToArray();
+			this.oids.Put(this.oids.Get(oid) != null ? oid : oid + ".0",
+				request[end] == 0x08 ? new OidValue { Integer = data.Aggregate(0, (n, b) => n << 8 | b), Writable = true }
+				: value.Integer != null && int.TryParse(Encoding.ASCII.GetString(data), out int number) ? new OidValue { Integer = number, Writable = true }
+				: new OidValue { Hex = Convert.ToHexString(data), Writable = true });
+			return reply + "00" + Convert.ToHexString(request, 1, request.Length - 1);
 		}
 
 		public void Dispose()
