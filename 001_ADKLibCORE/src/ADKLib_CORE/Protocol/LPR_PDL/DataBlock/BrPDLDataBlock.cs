@@ -78,8 +78,8 @@ namespace Norvirex.Common.DeviceControl
 			{
 				mStream.Dispose();
 				mStream = null;
-				mEndOfStreams = false;
 			}
+			mEndOfStreams = false;
 		}
 
 		/// <summary>

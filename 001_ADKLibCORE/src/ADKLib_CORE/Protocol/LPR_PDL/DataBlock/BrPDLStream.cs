@@ -94,7 +94,7 @@ namespace Norvirex.Common.DeviceControl
 		{
 			mIndex = 0;
 			mCurrentBlock = mData[mIndex];
-			mCancelBlock.Reset();
+			mCancelBlock?.Reset();
 			foreach (var blcok in mData)
 			{
 				if (blcok != null)

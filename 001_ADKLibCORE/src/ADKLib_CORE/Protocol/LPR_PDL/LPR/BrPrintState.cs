@@ -1,0 +1,14 @@
+namespace Norvirex.Common.DeviceControl
+{
+	/// <summary>
+	/// The result of a print job.
+	/// </summary>
+	public enum BrPrintState
+	{
+		Success,
+		ErrorPrint,
+		ErrorPrintInvalidArgument,
+		ErrorPrintConnectionFailure,
+		ErrorPrintCancelJob
+	}
+}

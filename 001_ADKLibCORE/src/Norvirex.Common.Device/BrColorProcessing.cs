@@ -1,0 +1,10 @@
+namespace Norvirex.Common.Device
+{
+	/// <summary>
+	/// The colour mode of a print job.
+	/// </summary>
+	public enum BrColorProcessing
+	{
+		FullColor
+	}
+}

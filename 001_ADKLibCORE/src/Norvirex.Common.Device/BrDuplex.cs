@@ -1,0 +1,10 @@
+namespace Norvirex.Common.Device
+{
+	/// <summary>
+	/// Duplex (two-sided) printing.
+	/// </summary>
+	public enum BrDuplex
+	{
+		Simplex
+	}
+}

@@ -1,0 +1,10 @@
+namespace Norvirex.Common.Device
+{
+	/// <summary>
+	/// Collated printing of copies.
+	/// </summary>
+	public enum BrPrintCollate
+	{
+		OFF
+	}
+}
