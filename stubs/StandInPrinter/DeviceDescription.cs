@@ -43,6 +43,11 @@ namespace StandInPrinter
 		/// <summary>The bytes posted to the Phoenix data port, one entry per post.</summary>
 		public List<byte[]> DataPortReceived { get; } = new List<byte[]>();
 
+		// LPD (issue 5): the print jobs received on tcp 515
+
+		/// <summary>Each job received whole: its queue, control file and data file.</summary>
+		public List<(string Queue, string ControlFile, byte[] DataFile)> LpdJobs { get; } = new List<(string, string, byte[])>();
+
 		// SNMP agent (udp 161): communities, the network identity, and OID values over OidTable's defaults
 		public string SnmpGetCommunity { get; set; } = "public";
 

@@ -34,6 +34,7 @@ namespace StandInPrinter
 				// services.Add(new ...(printer)) lines, one per service
 				printer.services.Add(new PhoenixHttpService(printer));
 				printer.services.Add(printer.Snmp = new SnmpAgent(printer));
+				printer.services.Add(new LpdService(printer));
 			}
 			catch
 			{
