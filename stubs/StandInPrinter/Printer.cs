@@ -35,6 +35,7 @@ namespace StandInPrinter
 				printer.services.Add(new PhoenixHttpService(printer));
 				printer.services.Add(printer.Snmp = new SnmpAgent(printer));
 				printer.services.Add(new RawPrintPortService(printer));
+				printer.services.Add(new LpdService(printer));
 			}
 			catch
 			{
