@@ -50,7 +50,7 @@ namespace DeployLib
                 {
                     object setting = null;
                     actual.TryGetValue(jsonPath, out setting);
-                    if (setting != null)
+                    if (setting == null)
                     {
                         var diff = new CompareResult.Diff(jsonPath, expected[jsonPath], null);
                         result.Diffs.Add(diff);
@@ -63,7 +63,7 @@ namespace DeployLib
                 else
                 {
                     // VALUE確認
-                    if (!expected[jsonPath].Equals(actual[jsonPath]))
+                    if (!object.Equals(expected[jsonPath], actual[jsonPath]))
                     {
                         var diff = CheckValueDiff(jsonPath, expected[jsonPath], actual[jsonPath], pjlTable);
                         if (diff != null)
@@ -130,7 +130,7 @@ namespace DeployLib
                         diff = new CompareResult.Diff(jsonPath, expectedCopy, actualCopy);
                     }
                 }
-                else
+                else if (!object.Equals(expected, actual))
                 {
                     diff = new CompareResult.Diff(jsonPath, expected, actual);
                 }

@@ -6,7 +6,7 @@ using System.Text;
 using System.IO;
 
 using Newtonsoft.Json.Linq;
-using Newtonsoft.Json.Schema;
+using NJsonSchema; using NJsonSchema.Validation;
 
 namespace DeployLib
 {
@@ -41,7 +41,7 @@ namespace DeployLib
             try
             {
                 // JSONスキーマをパース
-                JSchema sch = JSchema.Parse(File.ReadAllText(schemaFile, Encoding.UTF8));
+                JsonSchema sch = JsonSchema.FromJsonAsync(File.ReadAllText(schemaFile, Encoding.UTF8)).GetAwaiter().GetResult();
 
                 // JSONファイルを読み込み
                 JObject obj = JObject.Parse(File.ReadAllText(jsonfile, Encoding.UTF8));
@@ -50,7 +50,7 @@ namespace DeployLib
                 RemoveNullValueObjects(obj);
 
                 // 検証実行
-                return obj.IsValid(sch);
+                return sch.Validate(obj).Count == 0;
             }
             catch (Exception ex)
             {
@@ -83,7 +83,7 @@ namespace DeployLib
             try
             {
                 // JSONスキーマをパース
-                JSchema sch = JSchema.Parse(File.ReadAllText(schemaFile, Encoding.UTF8));
+                JsonSchema sch = JsonSchema.FromJsonAsync(File.ReadAllText(schemaFile, Encoding.UTF8)).GetAwaiter().GetResult();
 
                 // JSONファイルを読み込み
                 JObject obj = JObject.Parse(File.ReadAllText(jsonfile, Encoding.UTF8));
@@ -95,22 +95,21 @@ namespace DeployLib
                 RemoveDateTimeObjects(obj);
 
                 // 検証実行
-                IList<ValidationError> errorMessages;
-                obj.IsValid(sch, out errorMessages);
+                ICollection<ValidationError> errorMessages = sch.Validate(obj);
                 List<string> removeFromSetting = new List<string>();
                 foreach (var error in errorMessages)
                 {
                     object settingValue;
-                    settingData.Settings.TryGetValue("$." + error.Path, out settingValue);
-                    if (ErrorType.Enum.Equals(error.ErrorType) && settingValue != null && "".Equals(settingValue.ToString()))
+                    settingData.Settings.TryGetValue("$." + error.Path.Substring(2), out settingValue);
+                    if (ValidationErrorKind.NotInEnumeration.Equals(error.Kind) && settingValue != null && "".Equals(settingValue.ToString()))
                     {
                         if ((SchemaDefinition.RevisionNumber)Enum.ToObject(typeof(SchemaDefinition.RevisionNumber), settingData.DeviceForDebug.JsonSchemaVersion) == SchemaDefinition.RevisionNumber.V1)
                         {
-                            removeFromSetting.Add("$." + error.Path);
+                            removeFromSetting.Add("$." + error.Path.Substring(2));
                             continue; //Skip Empty Value without generating error if setting of version 1 is detect.
                         }
                     }
-                    errors.Add(new SettingErrorInfo(SettingErrorInfo.ErrorType.InvalidSettingFile, error.Message));
+                    errors.Add(new SettingErrorInfo(SettingErrorInfo.ErrorType.InvalidSettingFile, error.ToString()));
                 }
 
                 // remove empty value

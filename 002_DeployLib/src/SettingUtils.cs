@@ -2,7 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Text;
 
+using Ionic.Zip;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
@@ -73,6 +75,76 @@ namespace DeployLib
             {
                 return false;
             }
+        }
+
+        /// <summary>Rewrites a JSON file with that formatting (None: minified); nothing for a missing file.</summary>
+        public static void FormatJson(string src, string dst, Formatting formatting)
+        {
+            if (!File.Exists(src))
+            {
+                return;
+            }
+            File.WriteAllText(dst, FormatJsonText(File.ReadAllText(src), formatting));
+        }
+
+        /// <summary>Rewrites every .json in a DPK with that formatting into dst (may be src).</summary>
+        public static void FormatJsonInDpk(string src, string dst, Formatting formatting)
+        {
+            using (var zip = ZipFile.Read(new MemoryStream(File.ReadAllBytes(src))))
+            {
+                foreach (var entry in zip.Entries.Where(e => Path.GetExtension(e.FileName).Equals(".json", StringComparison.OrdinalIgnoreCase)).ToList())
+                {
+                    var json = new MemoryStream();
+                    entry.Extract(json);
+                    zip.UpdateEntry(entry.FileName, FormatJsonText(Encoding.UTF8.GetString(json.ToArray()), formatting));
+                }
+                zip.Save(dst);
+            }
+        }
+
+        /// <summary>Rewrites every .json in an EDPK with that formatting into dst (may be src); nothing without the password.</summary>
+        public static void FormatJsonInEdpk(string src, string dst, string password, Formatting formatting)
+        {
+            var dpk = new FileInfo(dst + ".dpk");
+            var encryptInfo = new FilePackager.EncryptInfo { Password = password };
+            if (string.IsNullOrEmpty(password) || !FilePackager.DecryptFile(new FileInfo(src), dpk, encryptInfo).Result)
+            {
+                return;
+            }
+            FormatJsonInDpk(dpk.FullName, dpk.FullName, formatting);
+            FilePackager.EncryptFile(dpk, new FileInfo(dst), encryptInfo).Wait();
+            dpk.Delete();
+        }
+
+        private static string FormatJsonText(string json, Formatting formatting)
+        {
+            return JsonConvert.DeserializeObject<JToken>(json, new JsonSerializerSettings { DateParseHandling = DateParseHandling.None }).ToString(formatting);
+        }
+
+        /// <summary>
+        /// The schema file for the device's schema revision: a file path as it is; in a folder, the relative path given,
+        /// else "v&lt;revision&gt;/setting_schema.json" (as "$.attributes.schema" names it).
+        /// </summary>
+        public static string GetSchemaPath(string schemaFile, SchemaDefinition.RevisionNumber revision, string relativePath)
+        {
+            if (!Directory.Exists(schemaFile))
+            {
+                return schemaFile;
+            }
+            return Path.Combine(schemaFile, relativePath ?? string.Format("v{0}/setting_schema.json", (int)revision));
+        }
+
+        /// <summary>Adds the path of every token under the given one (not its own) to paths.</summary>
+        public static List<string> DumpJsonPath(List<string> paths, JToken token)
+        {
+            paths.AddRange(((JContainer)token).Descendants().Select(t => t.Path));
+            return paths;
+        }
+
+        /// <summary>Whether a setting of PJL data needs a reboot (NeedReboot in the PJL table of its converter).</summary>
+        public static bool IsDeviceRebootRequired(SettingData data)
+        {
+            return SettingPjlConvertHelper.LoadPjlTable(data.Converter.ConvertOptions).Any(item => item.NeedReboot && data.Settings.ContainsKey(item.JsonPath));
         }
 
         /// <summary>A big-endian signed integer of 1 to 4 bytes.</summary>

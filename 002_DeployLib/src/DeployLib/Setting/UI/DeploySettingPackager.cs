@@ -127,9 +127,7 @@ namespace DeployLib
                             throw new PackagerException(PackagerResult.ErrorInvalidPackage);
                         }
 
-                        using (settingProfileFile.Open(System.IO.FileMode.Open, System.IO.FileAccess.Read))
-                        {
-                        }
+                        profiles = SettingProfilesManager.ReadProfiles(settingProfileFile);
 
                         result = PackagerResult.Success;
                         return new Tuple<PackagerResult, System.Collections.Generic.List<SettingProfile>>(result, profiles);
@@ -203,10 +201,9 @@ namespace DeployLib
                             }
                         }
 
-                        using (var ms = new System.IO.MemoryStream())
-                        {
-                            archive.AddEntry(sSettingProfileFileName, ms.ToArray());
-                        }
+                        var settingProfileFile = new System.IO.FileInfo(System.IO.Path.Combine(tempFolder.FullName, sSettingProfileFileName));
+                        SettingProfilesManager.WriteProfiles(profiles.Select((set, i) => new SettingProfile(set) { SettingPassword = set.SettingPassword, SettingFile = new System.IO.FileInfo(System.IO.Path.Combine(tempFolder.FullName, sPackageProfilesDirectoryName, String.Format("{0}_{1}", i + 1, set.SettingFile.Name))) }).ToList(), settingProfileFile);
+                        archive.AddEntry(sSettingProfileFileName, System.IO.File.ReadAllBytes(settingProfileFile.FullName));
 
                         archive.Save(strm);
                     }
