@@ -68,6 +68,11 @@ namespace StandInPrinter
 		/// <summary>The bytes received on tcp 9100, one entry per connection (lock it to read while the device runs).</summary>
 		public List<byte[]> RawPortReceived { get; } = new List<byte[]>();
 
+		// PJL defaults on the raw port (issue 9); the native DPK package there keeps its settings in DpkSettings above
+
+		/// <summary>PJL variables set by @PJL DEFAULT NAME=VALUE: name to value as sent (quotes kept); @PJL DINQUIRE answers them.</summary>
+		public Dictionary<string, string> PjlDefaults { get; set; } = new Dictionary<string, string>();
+
 		public static DeviceDescription Load(string path)
 		{
 			return JsonSerializer.Deserialize<DeviceDescription>(File.ReadAllText(path));
