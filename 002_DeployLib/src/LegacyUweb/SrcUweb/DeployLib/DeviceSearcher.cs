@@ -39,9 +39,9 @@ namespace DeployLib
 
 		#region Private static fields
 		/// <summary>Get community name.</summary>
-		private static string CommunityNameGet;
+		private static string CommunityNameGet = "public";
 		/// <summary>Set community name.</summary>
-		private static string CommunityNameSet;
+		private static string CommunityNameSet = "internal";
 		#endregion
 
 		/// <summary>
@@ -925,7 +925,8 @@ namespace DeployLib
 					int counter = 0;
 					do
 					{
-						int writtenCount = portController.WriteData(data, 0, data.Length);
+						int writtenCount = portController.WriteData(data, counter, data.Length - counter);
+						if (writtenCount < 0) break;
 						counter += writtenCount;
 
 					} while (counter < data.Length);
@@ -965,6 +966,7 @@ namespace DeployLib
 						}
 					}
 				}
+				else { return false; }
 			}
 
 			return true;
@@ -1169,7 +1171,8 @@ namespace DeployLib
 					int counter = 0;
 					do
 					{
-						int writtenCount = portController.WriteData(command, 0, command.Length);
+						int writtenCount = portController.WriteData(command, counter, command.Length - counter);
+						if (writtenCount < 0) break;
 						counter += writtenCount;
 
 					} while (counter < command.Length);
