@@ -328,70 +328,9 @@ namespace DeployLib
             return false;
         }
 
-        private static string CreateDefaultJsonFile(string workingFolder, RetrieveOptions retrieveOptions, DeviceProfile ClonedDevice)
-        {
-            // 単にjsonかどうかだけで判定すれば良い（dpkはdpkのみ）
-            var isJsonOutput = false;
-            if (!String.IsNullOrEmpty(retrieveOptions.OutputFile))
-            {
-                var finfo = new FileInfo(retrieveOptions.OutputFile);
-                isJsonOutput = finfo.Extension.ToLower().Contains("json");
-            }
-
-            var json = SettingUtils.CreateDefaultJson(retrieveOptions.ConvertOptions.Schema, (SchemaDefinition.RevisionNumber)Enum.ToObject(typeof(SchemaDefinition.RevisionNumber), retrieveOptions.SchemaRevision), ClonedDevice);
-
-            // まず必ず一時jsonに書く
-            string filename = Guid.NewGuid().ToString() + ".json";
-            var file = new FileInfo(Path.Combine(workingFolder, filename));
-            using (var outStream = file.Open(FileMode.OpenOrCreate))
-            using (var sw = new StreamWriter(outStream))
-            {
-                sw.Write(json);
-                sw.Flush();
-            }
-
-            // 実行結果がdpk/edpkでない場合はここで終了
-            if (isJsonOutput)
-            {
-                return file.FullName;
-            }
-
-            // dpk/edpkの場合はここで格納して移動
-            // なんかどっちかがfileを開いたままだとアーカイブ作成に失敗するため仕方なくGuid使用
-            var dpkingFilename = Guid.NewGuid().ToString();
-            {
-                // dpkの作成はDLLを使う
-                FilePackager.EncryptInfo encryptInfo = null;
-                if (string.IsNullOrEmpty(retrieveOptions.SourcePackagePassword))
-                {
-                    dpkingFilename += ".dpk";
-                }
-                else
-                {
-                    dpkingFilename += ".edpk";
-                    encryptInfo = new FilePackager.EncryptInfo();
-                    encryptInfo.Password = retrieveOptions.SourcePackagePassword;
-                }
-
-                var workingDirectory = new DirectoryInfo(workingFolder);
-                var packager = new FilePackager(workingDirectory);
-                return packager.DPKArchive(new List<FileInfo> { file }, workingDirectory, dpkingFilename, encryptInfo).Result.FullName;
-            }
-        }
-
-        private bool IsValidResponse(byte[] response)
-        {
-            if (response.Length < 4)
-            {
-                return false;
-            }
-
-            return true;
-        }
-
         protected override async Task ResolveDelayCause()
         {
-            if (this.ApplyOptions.CommunicationMode == Norvirex.DataControl.BrDPKCommunicationMode.NetworkDirect)
+            if (this.ApplyOptions.CommunicationMode == SettingCommunicationMode.NetworkDirect)
             {
                 return;
             }

@@ -1,4 +1,3 @@
-using ADK.Phoenix.Windows.Framework;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -105,7 +104,7 @@ namespace DeployLib
             var retrieveOptions = new RetrieveOptions();
             retrieveOptions.SourcePackagePassword = retrieveProfile.SettingPassword ?? String.Empty;
             retrieveOptions.RetrievedPackagePassword = retrieveProfile.DeviceInformation.DevicePassword ?? String.Empty;
-            retrieveOptions.OutputFile = retrieveProfile.OutputFile.FullName;
+            retrieveOptions.OutputFile = retrieveProfile.OutputFile?.FullName;
             retrieveOptions.Logger = logger;
             retrieveOptions.Recorder = new SettingLogger.SessionRecorder();
             retrieveOptions.CommunicationMode = CommunicationMode;

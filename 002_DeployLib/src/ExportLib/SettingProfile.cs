@@ -43,6 +43,7 @@ namespace DeployLib
             this.SettingFile = profile.SettingFile;
             this._uniqueID = profile.UniqueID;
             this.ExtraSettings = profile.ExtraSettings;
+            this.SettingPassword = profile.SettingPassword;
         }
 
 

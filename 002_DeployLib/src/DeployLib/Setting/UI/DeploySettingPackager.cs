@@ -202,7 +202,7 @@ namespace DeployLib
                         }
 
                         var settingProfileFile = new System.IO.FileInfo(System.IO.Path.Combine(tempFolder.FullName, sSettingProfileFileName));
-                        SettingProfilesManager.WriteProfiles(profiles.Select((set, i) => new SettingProfile(set) { SettingPassword = set.SettingPassword, SettingFile = new System.IO.FileInfo(System.IO.Path.Combine(tempFolder.FullName, sPackageProfilesDirectoryName, String.Format("{0}_{1}", i + 1, set.SettingFile.Name))) }).ToList(), settingProfileFile);
+                        SettingProfilesManager.WriteProfiles(profiles.Select((set, i) => new SettingProfile(set) { SettingFile = new System.IO.FileInfo(System.IO.Path.Combine(tempFolder.FullName, sPackageProfilesDirectoryName, String.Format("{0}_{1}", i + 1, set.SettingFile.Name))) }).ToList(), settingProfileFile);
                         archive.AddEntry(sSettingProfileFileName, System.IO.File.ReadAllBytes(settingProfileFile.FullName));
 
                         archive.Save(strm);

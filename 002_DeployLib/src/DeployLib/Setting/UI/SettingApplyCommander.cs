@@ -62,7 +62,7 @@ namespace DeployLib
             await logger.WriteLine(SettingLogger.LogLevel.Information, "Apply Start").ConfigureAwait(false);
 
             using (var phoenixEx = new PhoenixSessionManager.PhoenixSessionManagerMaintainer(CommunicationMode))
-            using (var cts = new System.Threading.CancellationTokenSource())
+            using (var cts = System.Threading.CancellationTokenSource.CreateLinkedTokenSource(cancelToken))
             {
                 foreach (var list in System.Linq.EnumerableEx.Buffer(profiles, SettingProfileDivideCount))
                 {
