@@ -1,7 +1,8 @@
 // Part of the stand-in printer (not product code): the raw print port, tcp 9100 of the device's address.
 // It keeps every byte of each connection (DeviceDescription.RawPortReceived, one entry per connection) and
 // answers the PJL queries among them, each reply ended by "\r\n\f": @PJL ECHO, @PJL DMINFO (PML get and set on
-// the device's OID table) and @PJL DINQUIRE of a PJL variable kept by @PJL DEFAULT or of an OID. It takes the native
+// the device's OID table; a set of prtGeneralReset restarts the device: RebootCount) and @PJL DINQUIRE of a PJL
+// variable kept by @PJL DEFAULT or of an OID. It takes the native
 // setting package "@PJL DPK WRITE|READ ... SIZE=n" with its n bytes, keeping the settings where the Phoenix API keeps
 // them, and answers "@PJL DPK ... ERROR=code ... SIZE=n\r\n" with n bytes and "\f". When a job that was answered
 // ends (its closing UEL), the device closes its sending side, so the host reads the end of the reply.
@@ -131,6 +132,8 @@ namespace StandInPrinter
 			}
 		}
 
+		private const string ResetOid = "1.3.6.1.2.1.43.5.1.1.3.1";
+
 		private static readonly string[] MibPrefixes = { "1.3.6.1.4.1.2435.", "1.3.6.1.2.1.", "1.3.6.1.4.1.1240.", "1.3.6.1.4.1.11." };
 
 		/// <summary>The reply to one PJL line (without its "\r\n\f"), or null for a line that asks nothing.</summary>
@@ -188,6 +191,11 @@ namespace StandInPrinter
 			OidValue value = this.Find(oid);
 			bool set = request[0] == 0x04;
 			string reply = set ? "84" : "80";
+			if (set && oid == ResetOid)
+			{
+				this.device.RebootCount++; // prtGeneralReset set: the device restarts
+				return reply + "00" + Convert.ToHexString(request, 1, request.Length - 1);
+			}
 			if (value == null)
 			{
 				return reply + "83" + oidPart;
