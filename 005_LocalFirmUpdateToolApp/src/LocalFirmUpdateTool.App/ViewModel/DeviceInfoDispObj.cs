@@ -29,8 +29,8 @@ namespace LocalFirmUpdateTool.App.ViewModel
                 {
                     switch (this.DeviceProfile.Interface.Connection)
                     {
-                        case DeployLib.DeviceInterface.ConnectionType.NET:
-                        case DeployLib.DeviceInterface.ConnectionType.DNET:
+                        case DeployLib.DeviceInterface.ConnectionType.Network_IPv4:
+                        case DeployLib.DeviceInterface.ConnectionType.Network_IPv6:
                             {
                                 if (!string.IsNullOrEmpty(this.DeviceProfile.Interface.NodeName))
                                 {
@@ -73,8 +73,8 @@ namespace LocalFirmUpdateTool.App.ViewModel
 
             switch (connectionType)
             {
-                case DeployLib.DeviceInterface.ConnectionType.NET:
-                case DeployLib.DeviceInterface.ConnectionType.DNET:
+                case DeployLib.DeviceInterface.ConnectionType.Network_IPv4:
+                case DeployLib.DeviceInterface.ConnectionType.Network_IPv6:
                     {
                         supportDeviceInfo = LocalFirmUpdateTool.Core
                             .Settings.SettingManager.Instance.SettingFileData.SupportDeviceInfoList

@@ -149,7 +149,7 @@ namespace LocalFirmUpdateTool.App.ViewModel
                     // all subnets
                     new KeyValuePair<string, DeployLib.DeviceSearcher.SearchTargetType>(
 						null,
-						DeployLib.DeviceSearcher.SearchTargetType.Global)
+						DeployLib.DeviceSearcher.SearchTargetType.BroadcastAddress)
 				};
 
 				// [Network search]
@@ -162,7 +162,7 @@ namespace LocalFirmUpdateTool.App.ViewModel
 							this.DeviceFoundCallback(_deviceProfile);
 						},
 						this.cancellationTokenSource.Token,
-						searchTargetList: searchTargetList));
+						searchAddresses: searchTargetList));
 
 				// [USB search]
 				// DeployLib.DeviceSearcher.SearchUSB method

@@ -22,7 +22,7 @@ namespace LocalFirmUpdateTool.App.Model
 
             OID_FirmwareSub1Version versionOID = new OID_FirmwareSub1Version();
 
-            if (profile.Interface.Connection == DeviceInterface.ConnectionType.Network)
+            if (profile.Interface.Connection == DeviceInterface.ConnectionType.Network_IPv4)
             {
                 if (BrNetworkDeviceEnumerator.ValidateDeviceConnection(profile.Interface.IPAddress, profile.Interface.NodeName, out ipAddress, szCommunityName))
                 {
@@ -155,6 +155,7 @@ namespace LocalFirmUpdateTool.App.Model
 
             foreach (var line in mibResults)
             {
+                if (line == null) continue;
                 string[] parts = line.Split(new[] { '"' }, StringSplitOptions.RemoveEmptyEntries);
 
                 if (parts.Length < 2)
