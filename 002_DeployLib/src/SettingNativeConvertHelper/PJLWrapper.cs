@@ -13,7 +13,7 @@ namespace SettingNativeConvertHelper
     /// </summary>
     public class PJLWrapper
     {
-        private const string UEL = "\u001B%-12345X";
+        private const string UEL = DeployLib.SettingPjlConvertHelper.PJL_UEL_END;
         private const string DPK = "@PJL DPK ";
 
         public enum PackageCommand
@@ -81,7 +81,7 @@ namespace SettingNativeConvertHelper
         public Task<byte[]> WrapPackageToByteArray()
         {
             var body = ContentBody ?? new byte[0];
-            var header = string.Format("{0}@PJL\r\n{1}{2} ARCHIVED={3} ENCRYPTED={4} REBOOT={5} SIZE={6}\r\n", UEL, DPK,
+            var header = string.Format("{0}{1}{2} ARCHIVED={3} ENCRYPTED={4} REBOOT={5} SIZE={6}\r\n", DeployLib.SettingPjlConvertHelper.PJL_UEL_START, DPK,
                 Command.ToString().ToUpperInvariant(), IsArchived ? "ON" : "OFF", IsEncrypted ? "ON" : "OFF", Reboot.ToString().ToUpperInvariant(), body.Length);
             return Task.FromResult(Encoding.ASCII.GetBytes(header).Concat(body).Concat(Encoding.ASCII.GetBytes(UEL)).ToArray());
         }
