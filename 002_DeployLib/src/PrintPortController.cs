@@ -53,7 +53,7 @@ namespace DeployLib
             }
         }
 
-        /// <summary>Returns the bytes written, or -1 on error or cancel.</summary>
+        /// <summary>Returns the bytes written, 0 when the port took none within WriteTimeout, or -1 on error or cancel.</summary>
         public int WriteData(byte[] buffer, int offset, int count)
         {
             if (_token.IsCancellationRequested)
@@ -66,8 +66,13 @@ namespace DeployLib
                 {
                     return _usbSocket.Write(buffer, offset, count, WriteTimeout);
                 }
-                _socket.SendTimeout = WriteTimeout;
-                return _socket.Send(buffer, offset, count, SocketFlags.None);
+                if (!_socket.Poll(WriteTimeout * 1000, SelectMode.SelectWrite))
+                {
+                    return 0;
+                }
+                _socket.Blocking = false;
+                var written = _socket.Send(buffer, offset, count, SocketFlags.None, out SocketError error);
+                return error == SocketError.Success || error == SocketError.WouldBlock ? written : -1;
             }
             catch (Exception)
             {

@@ -29,13 +29,18 @@ namespace Norvirex.Platform.Win32
 			}
 		}
 
-		/// <summary>Writes; returns the bytes written, or -1 on error or timeout (ms).</summary>
+		/// <summary>Writes; returns the bytes written, 0 when none could be within timeout (ms), or -1 on error.</summary>
 		public int Write(byte[] buffer, int offset, int count, int timeout)
 		{
 			try
 			{
-				this.socket.SendTimeout = timeout;
-				return this.socket.Send(buffer, offset, count, SocketFlags.None);
+				if (!this.socket.Poll(timeout * 1000, SelectMode.SelectWrite))
+				{
+					return 0;
+				}
+				this.socket.Blocking = false;
+				var written = this.socket.Send(buffer, offset, count, SocketFlags.None, out SocketError error);
+				return error == SocketError.Success || error == SocketError.WouldBlock ? written : -1;
 			}
 			catch (Exception)
 			{

@@ -50,7 +50,7 @@ namespace LocalFirmUpdateTool.Tests
 
 		private string Firmware(string name, string key)
 		{
-			var bytes = new byte[300000];
+			var bytes = new byte[8000000];
 			new Random(6).NextBytes(bytes);
 			Encoding.ASCII.GetBytes("\u001B%-12345X@PJL\r\nDATA=" + key + "\0").CopyTo(bytes, 0);
 			var path = Path.Combine(this.dir, name);
@@ -74,7 +74,7 @@ namespace LocalFirmUpdateTool.Tests
 				var (result, states) = await Send(NetworkDevice("127.0.0.40"), file, CancellationToken.None);
 				Assert.Equal(SendResult.ResultType.Done, result.Result);
 				Assert.Equal(new[] { SendProgress.StateType.Started, SendProgress.StateType.Sending, SendProgress.StateType.Finished }, states);
-				Assert.Equal(File.ReadAllBytes(file), LastReceived(printer, 300000));
+				Assert.Equal(File.ReadAllBytes(file), LastReceived(printer, 8000000));
 			}
 		}
 
@@ -95,7 +95,7 @@ namespace LocalFirmUpdateTool.Tests
 					};
 					var (result, _) = await Send(device, file, CancellationToken.None);
 					Assert.Equal(SendResult.ResultType.Done, result.Result);
-					Assert.Equal(File.ReadAllBytes(file), LastReceived(printer, 300000));
+					Assert.Equal(File.ReadAllBytes(file), LastReceived(printer, 8000000));
 				}
 			}
 			finally
@@ -174,7 +174,7 @@ namespace LocalFirmUpdateTool.Tests
 			{
 				var service = new FirmUpdateService(NetworkDevice("127.0.0.44"));
 				Assert.Equal((true, FirmUpdateService.FirmUpdateError.None), await service.SendFirm(main, settings, p => { }, CancellationToken.None));
-				Assert.Equal(File.ReadAllBytes(main), LastReceived(printer, 300000));
+				Assert.Equal(File.ReadAllBytes(main), LastReceived(printer, 8000000));
 				Assert.Equal((false, FirmUpdateService.FirmUpdateError.UnsupportedFile), await service.SendFirm(other, settings, p => { }, CancellationToken.None));
 				Assert.Equal((false, FirmUpdateService.FirmUpdateError.Other), await service.SendFirm(Path.Combine(this.dir, "none.bin"), settings, p => { }, CancellationToken.None));
 			}

@@ -126,6 +126,7 @@ namespace LocalFirmUpdateTool.Tests
 		public async Task UsbSearchListsTheDeviceWithItsPmlValuesAndFiltersIt()
 		{
 			var usb = Plug("127.0.0.53");
+			UsbDeviceInfo second = null;
 			try
 			{
 				using (var printer = Start("127.0.0.53", d => d.Oids = Values(0, 4, "USB 2.00")))
@@ -143,6 +144,8 @@ namespace LocalFirmUpdateTool.Tests
 					Assert.Equal(4, device.JsonSchemaVersion);
 					Assert.Equal("USB 2.00", device.FirmwareInformation);
 
+					// a second device, after the first: the filters must not report it
+					second = Plug(new UsbDeviceInfo { VendorID = 7, ProductID = 90, SerialNumber = "U790", ModelName = "ACME USB 9", VendorName = "ACME", Address = "127.0.0.90" });
 					var filtered = new ConcurrentQueue<DeviceProfile>();
 					using (var guard = new CancellationTokenSource(10000))
 					{
@@ -166,6 +169,7 @@ namespace LocalFirmUpdateTool.Tests
 			finally
 			{
 				BrUsb.Unregister(usb);
+				BrUsb.Unregister(second);
 			}
 		}
 

@@ -680,6 +680,7 @@ namespace DeployLib
 				searchInfos = searchInfos ?? new List<KeyValuePair<string, SearchTargetType>>();
 				var vendors = new List<UsbDeviceVendor> { (UsbDeviceVendor)0xffff };
 				List<KeyValuePair<string, SearchTargetType>> dispatchedTargets = DispatchTarget(searchInfos, DeviceInterface.ConnectionType.USB);
+				int dispatchedTargetsCount = dispatchedTargets.Count;
 
 				Func<bool> funcCheckEnd = null;
 				if (dispatchedTargets.Count > 0)
@@ -747,7 +748,7 @@ namespace DeployLib
 								}
 
 								// 検索条件に合致した場合もしくは検索条件が指定されていない場合
-								if (matchedList.Count > 0 || dispatchedTargets.Count == 0)
+								if (matchedList.Count > 0 || dispatchedTargetsCount == 0)
 								{
 									deviceFoundCallback(profile);
 
