@@ -1,6 +1,9 @@
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading.Tasks;
 using Norvirex.Common.DeviceControl;
 using StandInPrinter;
 using Xunit;
@@ -91,7 +94,8 @@ namespace LocalFirmUpdateTool.Tests
 			using (var printer = Printer.Start(new DeviceDescription { Address = "127.0.0.30" }))
 			{
 				byte[] file = Enumerable.Range(0, 20000).Select(i => (byte)i).ToArray();
-				var data = Stream(null, new BrPDLDataBlockJob(new byte[] { 0x1B, 0x45 }), Page(0x0C, file, 0x0D), new BrPDLDataBlockLastPage(new byte[] { 0x1B }));
+				// the second page's file cannot be opened: the job is printed without it
+				var data = Stream(null, new BrPDLDataBlockJob(new byte[] { 0x1B, 0x45 }), Page(0x0C, file, 0x0D), Page(0x0E, null, 0x0F), new BrPDLDataBlockLastPage(new byte[] { 0x1B }));
 				var context = new BrLprClient.LprContext { HostName = "pc01", User = "alice", JobID = 1234, Document = "report.pdf" };
 				using (var client = new BrLprNetworkClient("127.0.0.30", new BrLprJobCommand("BINARY_P1", context, data)))
 				{
@@ -100,13 +104,12 @@ namespace LocalFirmUpdateTool.Tests
 				var job = Assert.Single(printer.Device.LpdJobs);
 				Assert.Equal("BINARY_P1", job.Queue);
 				Assert.Equal("Hpc01\nPalice\nJreport.pdf\nNreport.pdf\nldfA234pc01\n", job.ControlFile);
-				data.Reset();
-				Assert.Equal(ReadAll(data, 4096), job.DataFile);
+				Assert.Equal(new byte[] { 0x1B, 0x45, 0x0C }.Concat(file).Concat(new byte[] { 0x0D, 0x0E, 0x1B }), job.DataFile);
 			}
 		}
 
 		[Fact]
-		public void PrintFailsWithoutPrinterOrCommand()
+		public async Task PrintFailsWithoutPrinterOrCommandOrOnCancel()
 		{
 			var command = new BrLprJobCommand("BINARY_P1", new BrLprClient.LprContext(), Stream(null, new BrPDLDataBlockJob(new byte[] { 1 })));
 			using (var client = new BrLprNetworkClient("127.0.0.39", command))
@@ -116,6 +119,27 @@ namespace LocalFirmUpdateTool.Tests
 			using (var client = new BrLprNetworkClient("127.0.0.30", null))
 			{
 				Assert.Equal(BrPrintState.ErrorPrintInvalidArgument, client.Send());
+			}
+
+			// a cancel while the printer has not acknowledged yet
+			var silent = new TcpListener(IPAddress.Parse("127.0.0.31"), 515);
+			silent.Start();
+			try
+			{
+				using (var client = new BrLprNetworkClient("127.0.0.31", command))
+				{
+					var send = Task.Run(client.Send);
+					using (await silent.AcceptTcpClientAsync())
+					{
+						await Task.Delay(200);
+						client.Cancel();
+						Assert.Equal(BrPrintState.ErrorPrintCancelJob, await send);
+					}
+				}
+			}
+			finally
+			{
+				silent.Stop();
 			}
 		}
 	}

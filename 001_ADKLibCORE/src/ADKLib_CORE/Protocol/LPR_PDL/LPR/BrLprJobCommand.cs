@@ -21,16 +21,24 @@ namespace Norvirex.Common.DeviceControl
 			string control = "H" + mContext.HostName + "\nP" + mContext.User + "\nJ" + mContext.Document
 				+ "\nN" + mContext.Document + "\nldfA" + name + "\n";
 
+			// the count of the bytes that the stream gives (GetLength also counts a page whose file cannot be opened)
+			byte[] buffer = new byte[8192];
+			int length;
+			long count = 0;
+			while ((length = mData.Read(buffer, 0, buffer.Length)) > 0)
+			{
+				count += length;
+			}
+			mData.Reset();
+
 			if (!Acknowledged(connection, "\u0002" + mQueue + "\n")
 				|| !Acknowledged(connection, "\u0002" + Encoding.UTF8.GetByteCount(control) + " cfA" + name + "\n")
 				|| !Acknowledged(connection, control + "\0")
-				|| !Acknowledged(connection, "\u0003" + mData.GetLength() + " dfA" + name + "\n"))
+				|| !Acknowledged(connection, "\u0003" + count + " dfA" + name + "\n"))
 			{
-				return BrPrintState.ErrorPrint;
+				return mCancel ? BrPrintState.ErrorPrintCancelJob : BrPrintState.ErrorPrint;
 			}
 
-			byte[] buffer = new byte[8192];
-			int length;
 			while ((length = mData.Read(buffer, 0, buffer.Length)) > 0)
 			{
 				if (mCancel)
@@ -39,7 +47,7 @@ namespace Norvirex.Common.DeviceControl
 				}
 				connection.Send(buffer, 0, length);
 			}
-			return Acknowledged(connection, "\0") ? BrPrintState.Success : BrPrintState.ErrorPrint;
+			return Acknowledged(connection, "\0") ? BrPrintState.Success : mCancel ? BrPrintState.ErrorPrintCancelJob : BrPrintState.ErrorPrint;
 		}
 
 		internal override void Cancel()
