@@ -27,7 +27,7 @@ namespace LocalFirmUpdateTool.Core.FirmUpdate
 
         public FirmUpdateService(DeviceProfile deviceProfile)
         {
-            this.deviceProfile = deviceProfile ?? throw new ArgumentNullException($"{nameof(deviceProfile)} must not be null.");
+            this.deviceProfile = deviceProfile ?? throw new ArgumentNullException(nameof(deviceProfile), $"{nameof(deviceProfile)} must not be null.");
         }
 
         /// <summary>
@@ -129,8 +129,9 @@ namespace LocalFirmUpdateTool.Core.FirmUpdate
                 var asc2Num = Encoding.UTF8.GetString(bs);
 
                 var sta = "DATA=";
-                var iStart = asc2Num.IndexOf(sta) + sta.Length;
-                var afterStart = asc2Num.Substring(iStart);
+                var iStart = asc2Num.IndexOf(sta);
+                if (iStart < 0) return name;
+                var afterStart = asc2Num.Substring(iStart + sta.Length);
 
                 var en = "\0";
                 var ienEnd = afterStart.IndexOf(en, StringComparison.Ordinal);

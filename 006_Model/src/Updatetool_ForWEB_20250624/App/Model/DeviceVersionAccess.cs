@@ -160,7 +160,7 @@ namespace LocalFirmUpdateTool.App.Model
 
                 if (parts.Length < 2)
                 {
-                    return "";
+                    continue;
                 }
 
                 if (parts[0].Equals("FIRMID=") && parts[1].Equals("SUB1"))
