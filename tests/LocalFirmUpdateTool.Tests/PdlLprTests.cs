@@ -54,8 +54,9 @@ namespace LocalFirmUpdateTool.Tests
 		public void BlocksAreReadInOrderAndAgainAfterReset()
 		{
 			var stream = Stream(null, new BrPDLDataBlockJob(new byte[] { 1, 2 }), Page(0x10, new byte[] { 0x20, 0x21, 0x22, 0x23 }, 0x30),
-				Page(0x11, new byte[] { 0x24 }, 0x31), new BrPDLDataBlockLastPage(new byte[] { 9 }));
-			byte[] expected = { 1, 2, 0x10, 0x20, 0x21, 0x22, 0x23, 0x30, 0x11, 0x24, 0x31, 9 };
+				Page(0x11, new byte[] { 0x24 }, 0x31), Page(0x12, new byte[0], 0x32), new BrPDLDataBlockLastPage(new byte[] { 9 }));
+			// a page with an empty file still ends with its page end
+			byte[] expected = { 1, 2, 0x10, 0x20, 0x21, 0x22, 0x23, 0x30, 0x11, 0x24, 0x31, 0x12, 0x32, 9 };
 			Assert.Equal(expected, ReadAll(stream));
 			Assert.Equal(expected.Length, stream.GetLength());
 			stream.Reset();

@@ -6,6 +6,7 @@ using System.Linq;
 using System.Net;
 using System.Text;
 using System.Threading.Tasks;
+using System.Xml.Serialization;
 using Norvirex.DataControl;
 using StandInPrinter;
 using Xunit;
@@ -31,6 +32,14 @@ namespace LocalFirmUpdateTool.Tests
 			config.setPassword(password);
 			config.setSessionLockPolicy(BrSessionLockPolicy.disable_lock_on_connect);
 			return config;
+		}
+
+		/// <summary>A capability node with an array of a value type among its children.</summary>
+		private sealed class Node
+		{
+			[XmlAttribute("constrained")] public string Constrained { get; set; }
+			[XmlElement("value")] public int[] Values { get; set; }
+			[XmlElement("node")] public Node[] Children { get; set; }
 		}
 
 		private static BrDPKSettingData Data(BrDPKSettingType type, byte[] bytes)
@@ -76,6 +85,9 @@ namespace LocalFirmUpdateTool.Tests
 				control.invalidateMfpCapabilities();
 				Assert.NotSame(cached, await control.getMfpCapabilities());
 			}
+			var node = new Node { Constrained = "admin_lock", Values = new[] { 1, 2 }, Children = new[] { new Node() } };
+			BrConstrainedHelper.updateChild(node);
+			Assert.Equal("admin_lock", node.Children[0].Constrained);
 		}
 
 		[Fact]

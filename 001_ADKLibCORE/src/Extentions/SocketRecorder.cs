@@ -84,6 +84,7 @@ namespace Norvirex.IO
             
             private SocketDirection _direction = SocketDirection.None;
             int Count = 0;
+            int OverflowCount = 1;
             static int _dirNum = 0;
 
             /// <summary>
@@ -127,6 +128,7 @@ namespace Norvirex.IO
                 if (_direction != SocketDirection.Send || CurrentSendFile == null)
                 {
                     Count++;
+                    OverflowCount = 1;
                     _direction = SocketDirection.Send;
                     CurrentSendFile = SaveDirectory.CreateNewFile("Send_" + Count + ".basedata");
                 }
@@ -152,7 +154,7 @@ namespace Norvirex.IO
                 if (isCapacityOver)
                 {
                     // 100MB over
-                    CurrentSendFile = SaveDirectory.CreateNewFile("Send_" + Count + ".basedata2");
+                    CurrentSendFile = SaveDirectory.CreateNewFile("Send_" + Count + ".basedata" + (++OverflowCount));
 
                     using (var outputStream = CurrentSendFile.Open(BrFileMode.Open))
                     {

@@ -221,7 +221,7 @@ namespace Norvirex.IO
 
             public void Dispose()
             {
-                if (DeviceSentData != null)
+                if (ReceiveDataSetDir != null && DeviceSentData != null)
                 {
                     DeviceSentData.Dispose();
                 }

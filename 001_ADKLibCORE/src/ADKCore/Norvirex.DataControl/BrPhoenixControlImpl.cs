@@ -323,10 +323,9 @@ namespace Norvirex.DataControl
         /// <summary>capabilities取得APIを利用してdeviceのcapabilitiesノードを使って、step10で作成されたMfpCapabilitiesクラスを返します。現在のcapabilitiesはOpenAPIの仕様に依存し、必ずしも最新のものではありません。</summary>
         public async Task<IBrCapabilities> getMfpCapabilities()
         {
-            IBrCapabilities caps;
+            IBrCapabilities caps = this.mCap;
 
-            if (mCap != null) caps = this.mCap;
-            else caps = await ExecuteGetMfpCapabilities().ConfigureAwait(false);
+            if (caps == null) caps = await ExecuteGetMfpCapabilities().ConfigureAwait(false);
 
             return caps;
         }

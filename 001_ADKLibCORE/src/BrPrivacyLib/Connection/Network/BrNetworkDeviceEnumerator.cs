@@ -45,11 +45,16 @@ namespace Norvirex.Connection.Network
 			}
 		}
 
-		private void AddAsDiscoveredAddress(string ipAddress)
+		private bool AddAsDiscoveredAddress(string ipAddress)
 		{
 			lock (_lockObj)
 			{
+				if (_discoveredAddresses.Contains(ipAddress))
+				{
+					return false;
+				}
 				_discoveredAddresses.Add(ipAddress);
+				return true;
 			}
 		}
 
@@ -119,8 +124,7 @@ namespace Norvirex.Connection.Network
 									{
 										try
 										{
-											int requestID = _requestID;
-											_requestID = requestID + 1;
+											int requestID = Interlocked.Increment(ref _requestID) - 1;
 											byte[] sendPacket = new BrSnmpPacket(requestID, baseMibs, 0, communityNameGet).ReadPacket();
 											socket.SendTo(sendPacket, searchAddress.ToString(), 161);
 											while (!token.IsCancellationRequested)
@@ -306,8 +310,7 @@ namespace Norvirex.Connection.Network
 											});
 											foreach (BrIPAddress address in _searchAddresses)
 											{
-												int requestID = _requestID;
-												_requestID = requestID + 1;
+												int requestID = Interlocked.Increment(ref _requestID) - 1;
 												BrSnmpPacket brSnmpPacket2 = new BrSnmpPacket(requestID, baseMibs, 0, communityNameGet);
 												byte[] sendPacket = brSnmpPacket2.ReadPacket();
 												for (int j = 0; j < broadcastRepeatCount; j++)
@@ -410,8 +413,7 @@ namespace Norvirex.Connection.Network
 									}
 									try
 									{
-										int requestID = _requestID;
-										_requestID = requestID + 1;
+										int requestID = Interlocked.Increment(ref _requestID) - 1;
 										byte[] sendPacket = new BrSnmpPacket(requestID, baseMibs, 0, communityNameGet).ReadPacket();
 										socket.SendTo(sendPacket, eachSearchAddress.ToString(), 161);
 										while (!token.IsCancellationRequested)
@@ -586,10 +588,9 @@ namespace Norvirex.Connection.Network
 						{
 							deviceInfo.AllNICMacAddresses.Add(mac3);
 						}
-						if (_callback != null)
+						if (_callback != null && AddAsDiscoveredAddress(deviceInfo.IPAddress))
 						{
 							_callback(deviceInfo);
-							AddAsDiscoveredAddress(deviceInfo.IPAddress);
 						}
 					}
 				}
@@ -793,6 +794,7 @@ namespace Norvirex.Connection.Network
 			{
 				_receive_wait_time = 5000
 			}.EnumerateDevices(cancellationTokenSource.Token).Wait(5000);
+			cancellationTokenSource.Cancel();
 			ipAddress = ipaddr;
 			return !string.IsNullOrEmpty(ipAddress);
 		}

@@ -220,7 +220,7 @@ namespace Norvirex.DataControl
 
                         if (childMaybeNull.GetType().IsArray)
                         {
-                            foreach (var child in childMaybeNull as object[])
+                            foreach (var child in childMaybeNull as Array)
                             {
                                 updateChild(child, updatedPynchroIdMaybeNull);
                             }
@@ -242,10 +242,12 @@ namespace Norvirex.DataControl
             catch (ArgumentException e)
             {
                 var message = e.Message;
+                throw;
             }
             catch (MemberAccessException e)
             {
                 var message = e.Message;
+                throw;
             }
         }
 

@@ -33,7 +33,7 @@ namespace Norvirex.Common.DeviceControl
 			}
 
 			cbRead = mStream.Read(buffer, offset, length);
-			if (cbRead <= 0)
+			while (cbRead <= 0 && mStream != null)
 			{
 				mStream.Dispose();
 				mStream = Next();
