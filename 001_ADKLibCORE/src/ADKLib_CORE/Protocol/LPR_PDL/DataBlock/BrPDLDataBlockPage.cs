@@ -93,7 +93,7 @@ namespace Norvirex.Common.DeviceControl
 				}
 				catch (Exception ex)
 				{
-					Debug.WriteLine("Catch exception: {0}", ex.Message);
+					Debug.WriteLine("Catch exception: {0}", (object)ex.Message);
 					//データ資産ファイルを開けれなかったのでページ資産は流さない
 				}
 			}

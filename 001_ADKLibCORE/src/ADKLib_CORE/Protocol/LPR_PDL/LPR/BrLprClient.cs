@@ -92,7 +92,7 @@ namespace Norvirex.Common.DeviceControl
 			}
 			catch (Exception ex)
 			{
-				System.Diagnostics.Debug.WriteLine("Caught Exception: {0}", ex.Message);
+				System.Diagnostics.Debug.WriteLine("Caught Exception: {0}", (object)ex.Message);
 				if (mCancel)
 				{
 					ret = BrPrintState.ErrorPrintCancelJob;
