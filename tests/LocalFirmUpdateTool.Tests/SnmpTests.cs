@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.Text;
 using Norvirex.Common;
+using Norvirex.Common.Device;
 using Norvirex.Common.DeviceControl;
 using Norvirex.Connection.Network;
 using StandInPrinter;
@@ -63,6 +64,9 @@ namespace LocalFirmUpdateTool.Tests
 					["1.3.6.1.2.1.1.6.0"] = new OidValue { Hex = Latin1Hex("Büro") },
 					["1.3.6.1.4.1.2435.2.4.3.99.3.1.6.1.2.16"] = new OidValue { Hex = Latin1Hex("FIRMID=\"Ä\"") },
 					["1.3.6.1.4.1.2435.2.3.9.2.101.2.1.1.0"] = new OidValue { Integer = 0 },
+					["1.3.6.1.2.1.43.8.2.1.13.1.1"] = new OidValue { String = "Auto" },
+					["1.3.6.1.2.1.43.9.2.1.7.1.2"] = new OidValue { String = "Tray 1" },
+					["1.3.6.1.4.1.2435.2.3.9.1.1.7.0"] = new OidValue { String = "" },
 				},
 			};
 			using var printer = Printer.Start(device);
@@ -92,6 +96,18 @@ namespace LocalFirmUpdateTool.Tests
 			Assert.Equal("FIRMID=\"Ä\"", lines[15]);
 			Assert.True(unknown.IsEvaluated());
 			Assert.Null(unknown.GetValue());
+
+			// the same tray queries again, with trays the device does not report; an emulation string without "CMD:"
+			var feeding = new OID_PrintPaperFeedingTraysSupport();
+			var ejection = new OID_PrintPaperEjectionTray();
+			var hbp = new OID_PrintHBPSupport();
+			for (int i = 0; i < 2; i++)
+			{
+				oid.EvaluateOIDs(new List<MIBQueryObject> { feeding, ejection, hbp }, 1000, 3);
+				Assert.Equal(new[] { BrPaperFeedingTray.AutoTray }, feeding.GetValue());
+				Assert.Equal(new[] { BrPaperEjectionTray.Tray1 }, ejection.GetValue());
+				Assert.False(hbp.GetValue());
+			}
 		}
 
 		[Fact]

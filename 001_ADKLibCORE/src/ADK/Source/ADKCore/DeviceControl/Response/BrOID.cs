@@ -510,6 +510,10 @@ namespace Norvirex.Common.DeviceControl
                 {
                     mResult.State = result.State;
                 }
+                else if (result.State == BrSnmpResult.SnmpState.SuccessRequest && mResult.State == BrSnmpResult.SnmpState.ErrorRequestNoSuchName)
+                {
+                    mResult.State = result.State;
+                }
                 if (result.Results.Count > 0)
                 {
                     mResult.Results.Add(new KeyValuePair<BrMIB,BrAsn1Node>(result.Results[0].Key,result.Results[0].Value));
@@ -905,7 +909,7 @@ namespace Norvirex.Common.DeviceControl
                 string source = data;
                 string CMD = "CMD:";
                 int begin = source.IndexOf(CMD) + CMD.Length;
-                int end = source.IndexOf(";", begin);
+                int end = source.IndexOf(";", Math.Min(begin, source.Length));
                 if (begin >= CMD.Length && end >= 0)
                 {
                     string emulString = source.Substring(begin, end - begin);
@@ -997,6 +1001,8 @@ namespace Norvirex.Common.DeviceControl
             protected override void InitializeQueryImplementation()
             {
                 base.InitializeQueryImplementation();
+                mFeedingTrays.Clear();
+                mRetValue = null;
 
                 mFeedingTrays.Add(BrPaperFeedingTray.AutoTray.MibName(), BrPaperFeedingTray.AutoTray);
                 mFeedingTrays.Add(BrPaperFeedingTray.MPTray.MibName(), BrPaperFeedingTray.MPTray);
@@ -1063,6 +1069,8 @@ namespace Norvirex.Common.DeviceControl
             protected override void InitializeQueryImplementation()
             {
                 base.InitializeQueryImplementation();
+                mEjectionTray.Clear();
+                mRetValue = null;
 
                 mEjectionTray.Add(BrPaperEjectionTray.Auto.MibName(), BrPaperEjectionTray.Auto);
                 mEjectionTray.Add(BrPaperEjectionTray.Tray1.MibName(), BrPaperEjectionTray.Tray1);
@@ -1514,6 +1522,10 @@ namespace Norvirex.Common.DeviceControl
                         {
                             string str = asn1.GetStringValue();
                             int index = str.IndexOf(" ");
+                            if (index < 0)
+                            {
+                                index = str.Length;
+                            }
                             if (index > 0)
                             {
                                 return str.Substring(0, index).Trim();
@@ -1622,7 +1634,7 @@ namespace Norvirex.Common.DeviceControl
             //*******************************************************************
             public OID_FaxNewMemoryReceiveCount() : base(MIBQueryType.Scalar, "1.3.6.1.4.1.2435.2.3.9.4.2.1.5.5.61.5")
             {
-                OidType = PredefinedOidType.OID_FaxMemoryReceiveNearFullCount;
+                OidType = PredefinedOidType.OID_FaxNewMemoryReceiveCount;
             }
         }
         //*******************************************************************
@@ -1853,7 +1865,7 @@ namespace Norvirex.Common.DeviceControl
             //*******************************************************************
             public OID_StatusRequest() : base(MIBQueryType.Scalar, "1.3.6.1.4.1.2435.3.3.9.1.6.1")
             {
-                OidType = PredefinedOidType.OID_PrinterStatus;
+                OidType = PredefinedOidType.OID_StatusRequest;
             }
         }
         //*******************************************************************
@@ -1907,7 +1919,7 @@ namespace Norvirex.Common.DeviceControl
             //*******************************************************************
             public OID_InfoCounter() : base(MIBQueryType.Scalar, "1.3.6.1.2.1.25.3.5.1.2.1")
             {
-                OidType = PredefinedOidType.OID_PrinterDetectedErrorState;
+                OidType = PredefinedOidType.OID_InfoCounter;
             }
         }
         //*******************************************************************
@@ -1925,7 +1937,7 @@ namespace Norvirex.Common.DeviceControl
             //*******************************************************************
             public OID_PjlChallengeKey() : base(MIBQueryType.Scalar, "1.3.6.1.4.1.2435.2.4.3.2435.5.100.11")
             {
-                OidType = PredefinedOidType.OID_TCPIPTimeout;
+                OidType = PredefinedOidType.OID_PjlChallengeKey;
             }
         }
         //*******************************************************************
