@@ -214,6 +214,11 @@ namespace LocalFirmUpdateTool.Tests
 				Assert.Equal(profiles.Select(Describe), read.Select(Describe));
 			}
 			Assert.Contains(",files" + Path.DirectorySeparatorChar + "a.json,", File.ReadAllText(Path.Combine(this.dir, "profiles.csv")));
+			// a profile as a string keeps the device password out; one without an interface is a device like any other
+			Assert.DoesNotContain("pw1", profiles[0].ToString());
+			Assert.DoesNotContain("pw3", new DeviceProfile { DevicePassword = "pw3" }.ToString());
+			Assert.False(new DeviceProfile { SerialNumber = "S1" }.Equals(profiles[0].DeviceInformation));
+			Assert.False(new DeviceProfile { SerialNumber = "S2" }.Equals(profiles[1].DeviceInformation));
 			await Assert.ThrowsAnyAsync<Exception>(() => SettingProfilesManager.ImportSettingProfiles(Path.Combine(this.dir, "profiles.zip"), "wrong"));
 
 			var ver1 = Path.Combine(this.dir, "ver1.csv");

@@ -171,6 +171,15 @@ namespace LocalFirmUpdateTool.Tests
 					}
 				}
 			})));
+
+			// the verification cannot read the setting file again: that is reported, and the node name's reboot is still asked for
+			var options = this.Options(true);
+			var data = new SettingData(new SettingPjlConverter(options.ConvertOptions));
+			data.SetFilePath(notTaken);
+			File.Delete(notTaken);
+			var finalize = new FinalizeApplyTask(Device("127.0.0.140", false), data, 0, false, SettingCommunicationPort.PrintPort, options, p => { });
+			await finalize.CreateAwaitableTask(CancellationToken.None);
+			Assert.Equal(new[] { SettingErrorInfo.ErrorType.FileNotFound, SettingErrorInfo.ErrorType.TransferError }, finalize.Result.Errors.Select(e => e.Type).Distinct());
 		}
 
 		[Fact]

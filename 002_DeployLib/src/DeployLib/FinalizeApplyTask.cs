@@ -213,8 +213,8 @@ namespace DeployLib
                                 }
                                 else if (this.SettingData.Converter is SettingPjlConverter)
                                 {
-                                    // 再起動が必要かどうか（取得した設定情報で判定）
-                                    rebootRequired = retrieveResult.Setting.IsRebootRequired;
+                                    // 再起動が必要かどうか（取得した設定情報で判定、取得できなかった時は設定データで判定）
+                                    rebootRequired = retrieveResult.Setting?.IsRebootRequired ?? SettingUtils.IsDeviceRebootRequired(SettingData);
                                 }
 
                                 await WriteDebugLog(SettingLogger.LogLevel.Information, $"[Device Reboot] rebootRequired : {rebootRequired} (with retrieve result)").ConfigureAwait(false);
@@ -260,7 +260,7 @@ namespace DeployLib
                                     {
                                         applyResult = new ApplyResult(ApplyResult.ResultType.Error, errors, this.ApplyOptions);
                                     }
-                                    else
+                                    else if (applyResult.Errors != errors)
                                     {
                                         applyResult.Errors.AddRange(errors);
                                     }

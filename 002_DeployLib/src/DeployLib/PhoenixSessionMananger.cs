@@ -115,7 +115,7 @@ namespace DeployLib
 			}
 		}
 
-		private async void ManageSessionControls(object state)
+		private void ManageSessionControls(object state)
 		{
 			try
 			{
@@ -133,7 +133,13 @@ namespace DeployLib
 
 					foreach (var session in sessions)
 					{
-						await session.Value.MaintainSession(true);
+						try
+						{
+							session.Value.MaintainSession(true).GetAwaiter().GetResult();
+						}
+						catch (Exception)
+						{
+						}
 					}
 
 					sw.Stop();

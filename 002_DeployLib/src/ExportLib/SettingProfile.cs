@@ -53,7 +53,7 @@ namespace DeployLib
         public override string ToString()
         {
             System.Text.StringBuilder sb = new StringBuilder();
-            sb.Append(this.DeviceInformation.ToString());
+            sb.Append(this.DeviceInformation?.ToString());
             sb.Append(", ");
             sb.Append(this.SettingFile?.FullName);
             sb.Append(", ");

@@ -42,13 +42,13 @@ namespace DeployLib
             value.Append(this.FirmwareInformation);
             value.Append(", ");
 
-            value.Append(this.Interface.ToString());
+            value.Append(this.Interface?.ToString());
             value.Append(", ");
 
             value.Append(this.JsonSchemaVersion.ToString());
             value.Append(", ");
 
-            value.Append(this.DevicePassword);
+            value.Append(string.IsNullOrEmpty(this.DevicePassword) ? string.Empty : "********");
 
             return value.ToString();
         }
@@ -240,13 +240,13 @@ namespace DeployLib
 
             if (profile.Interface != null && profile.Interface.Connection == DeviceInterface.ConnectionType.USB)
             {
-                return this.Interface.VendorID == profile.Interface.VendorID
-                    && this.Interface.ProductID == profile.Interface.ProductID
+                return this.Interface?.VendorID == profile.Interface.VendorID
+                    && this.Interface?.ProductID == profile.Interface.ProductID
                     && string.Equals(this.SerialNumber, profile.SerialNumber, StringComparison.OrdinalIgnoreCase);
             }
             else if (profile.Interface != null && (profile.Interface.Connection == DeviceInterface.ConnectionType.Network_IPv4 || profile.Interface.Connection == DeviceInterface.ConnectionType.Network_IPv6))
             {
-                return string.Equals(this.Interface.MACAddress, profile.Interface.MACAddress, StringComparison.OrdinalIgnoreCase)
+                return string.Equals(this.Interface?.MACAddress, profile.Interface.MACAddress, StringComparison.OrdinalIgnoreCase)
                     && string.Equals(this.SerialNumber, profile.SerialNumber, StringComparison.OrdinalIgnoreCase);
             }
             else

@@ -179,7 +179,7 @@ namespace DeployLib
                         }
                     }
 
-                    if (!packageFile.Extension.Equals(sEXT_DPK))
+                    if (!packageFile.Extension.Equals(sEXT_DPK, StringComparison.InvariantCultureIgnoreCase))
                     {
                         throw new PackagerException(PackagerResult.ErrorInvalidFile);
                     }

@@ -123,7 +123,7 @@ namespace DeployLib
             var waitTime = SettingUtils.CalculateWaitTimeForDeviceReady(maxSendDataLength, maxWaitTime);
             if (sw.ElapsedMilliseconds < waitTime && needWait)
             {
-                System.Threading.Thread.Sleep(waitTime - (int)sw.ElapsedMilliseconds);
+                cts.Token.WaitHandle.WaitOne(waitTime - (int)sw.ElapsedMilliseconds);
             }
 
             TaskExcecutor.RunTasksInParallel(finalizeTasks, cts.Token);
