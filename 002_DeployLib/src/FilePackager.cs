@@ -143,8 +143,14 @@ namespace DeployLib
                 {
                     dest.Create();
                     var files = new List<FileInfo>();
+                    var root = Path.TrimEndingDirectorySeparator(dest.FullName) + Path.DirectorySeparatorChar;
                     foreach (var entry in archive.Entries.Where(e => !e.IsDirectory))
                     {
+                        var path = Path.GetFullPath(Path.Combine(dest.FullName, entry.FileName));
+                        if (!path.StartsWith(root, StringComparison.Ordinal))
+                        {
+                            throw new InvalidDataException("The package holds an entry outside its folder: " + entry.FileName);
+                        }
                         entry.ExtractWithPassword(dest.FullName, ExtractExistingFileAction.OverwriteSilently, password);
                         files.Add(new FileInfo(Path.Combine(dest.FullName, entry.FileName)));
                     }

@@ -216,7 +216,7 @@ namespace DeployLib
 					if (_dataType == SettingData.DataType.PlainJson)
 					{
 						_settingJsonFile = new FileInfo(Path.Combine(_packageCacheDir.FullName, Path.GetFileName(_settingFile.FullName)));
-						_settingFile.CopyTo(_settingJsonFile.FullName);
+						_settingFile.CopyTo(_settingJsonFile.FullName, true);
 					}
 					else
 					{
@@ -256,7 +256,7 @@ namespace DeployLib
 				{
 					if (_dataType == SettingData.DataType.PlainJson)
 					{
-						return _settingJsonFile.CopyTo(Path.Combine(_cacheRootDir.FullName, Path.GetFileName(_settingFile.FullName)));
+						return _settingJsonFile.CopyTo(Path.Combine(_cacheRootDir.FullName, Path.GetFileName(_settingFile.FullName)), true);
 					}
 					else if (_dataType == SettingData.DataType.Package)
 					{

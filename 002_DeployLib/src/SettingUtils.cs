@@ -118,9 +118,15 @@ namespace DeployLib
             {
                 return;
             }
-            FormatJsonInDpk(dpk.FullName, dpk.FullName, formatting);
-            FilePackager.EncryptFile(dpk, new FileInfo(dst), encryptInfo).Wait();
-            dpk.Delete();
+            try
+            {
+                FormatJsonInDpk(dpk.FullName, dpk.FullName, formatting);
+                FilePackager.EncryptFile(dpk, new FileInfo(dst), encryptInfo).Wait();
+            }
+            finally
+            {
+                dpk.Delete();
+            }
         }
 
         private static string FormatJsonText(string json, Formatting formatting)

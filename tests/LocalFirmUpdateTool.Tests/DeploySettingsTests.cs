@@ -74,6 +74,27 @@ namespace LocalFirmUpdateTool.Tests
 			var wrong = new List<SettingErrorInfo>();
 			Load(edpk, "wrong", wrong);
 			Assert.Equal(SettingErrorInfo.ErrorType.InvalidSettingFile, Assert.Single(wrong).Type);
+
+			// an EDPK goes as it is without a password to encrypt it with, or when it could not be opened
+			var unopened = Load(edpk, null, new List<SettingErrorInfo>());
+			unopened.PackageEncryptPassword = "dev6";
+			foreach (var data in new[] { Load(edpk, "pkg6", new List<SettingErrorInfo>()), unopened })
+			{
+				var errors = new List<SettingErrorInfo>();
+				Assert.Equal(File.ReadAllBytes(edpk), data.GetEncryptedPackage(ref errors));
+				Assert.Empty(errors);
+			}
+
+			// formatting an EDPK whose JSON is broken leaves no decrypted package behind
+			File.WriteAllText(dpk + ".json", "{ broken");
+			File.Delete(dpk);
+			using (var zip = ZipFile.Open(dpk, ZipArchiveMode.Create))
+			{
+				zip.CreateEntryFromFile(dpk + ".json", "setting.json");
+			}
+			Assert.True(await FilePackager.EncryptFile(new FileInfo(dpk), new FileInfo(edpk), new FilePackager.EncryptInfo { Password = "pkg6" }));
+			Assert.ThrowsAny<Exception>(() => SettingUtils.FormatJsonInEdpk(edpk, edpk, "pkg6", Newtonsoft.Json.Formatting.None));
+			Assert.False(File.Exists(edpk + ".dpk"));
 		}
 
 		[Fact]
@@ -103,6 +124,15 @@ namespace LocalFirmUpdateTool.Tests
 				Assert.Equal(original, File.ReadAllBytes(path));
 			}
 
+			// one editor run twice on a plain JSON of the same name
+			var file = new SettingFileEditor.SettingFile();
+			foreach (var name in new[] { "BRN-A", "BRN-B" })
+			{
+				Assert.True(await file.Initialize(new FileInfo(this.Json())));
+				file.Json = file.Json.Replace("BRN1", name);
+				Assert.Contains(name, File.ReadAllText((await file.RetrieveResult()).FullName));
+			}
+
 			var json = SettingFileEditor.EditJson(@"{ ""a"": { ""b"": 1 }, ""c"": 2 }", new Dictionary<string, SettingFileEditor.EditValue>
 			{
 				{ "$.a.b", new SettingFileEditor.EditValue(SettingFileEditor.EditType.Remove, null) },
@@ -123,7 +153,10 @@ namespace LocalFirmUpdateTool.Tests
 			Assert.Equal(true, DmInfoParam.FromAsciiHex("8000000B00020003000900040002000100050008000100070000140131", types).Value);
 			Assert.Equal(3, DmInfoParam.FromAsciiHex("8000000A0002000300090004000200010005000500030003140133", types).Value);
 			Assert.Equal("é", DmInfoParam.FromAsciiHex("80000102000100061402C3A9", types).Value);
-			Assert.Null(DmInfoParam.FromAsciiHex("8083000A0002000300090004000200010005000500030003", types));
+			var failed = DmInfoParam.FromAsciiHex("8083000A0002000300090004000200010005000500030003", types);
+			Assert.Equal((DmInfoParam.ErrorType.UnknownOid, "1.3.6.1.4.1.2435.2.3.9.4.2.1.5.5.3.3", null), (failed.Error, failed.Oid, failed.Value));
+			var untyped = DmInfoParam.FromAsciiHex("80000102000100061402C3A9", new Dictionary<string, string>());
+			Assert.Equal((DmInfoParam.ErrorType.None, location, null), (untyped.Error, untyped.Oid, untyped.Value));
 		}
 
 		[Fact]

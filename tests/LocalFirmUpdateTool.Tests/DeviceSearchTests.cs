@@ -15,7 +15,7 @@ namespace LocalFirmUpdateTool.Tests
 {
 	/// <summary>
 	/// Searches on the network (explicit loopback targets only) and on USB, against stand-in printers at 127.0.0.50-53
-	/// (127.0.0.59 has no device). A DeviceSearcher takes the communities of SnmpApplicationSettings, and an unfiltered
+	/// and 127.0.0.160-161 (127.0.0.59 and 127.0.0.162 have no device). A DeviceSearcher takes the communities of SnmpApplicationSettings, and an unfiltered
 	/// USB search sees every device plugged in the process: these tests run alone.
 	/// </summary>
 	[Collection("DeployLib globals")]
@@ -109,6 +109,15 @@ namespace LocalFirmUpdateTool.Tests
 				var watch = Stopwatch.StartNew();
 				Only(await Search(broadcast51, broadcast52, ("127.0.0.52", Target.NodeName)), "127.0.0.52");
 				Assert.InRange(watch.ElapsedMilliseconds, 0, 2900); // the unicast half found it: the whole search ends
+			}
+
+			// an address and a MAC: the address found first must not stop the MAC search (127.0.0.162, without device, is asked first)
+			using (Start("127.0.0.160", d => d.MacAddress = "00:80:77:07:01:60"))
+			using (Start("127.0.0.161", d => d.MacAddress = "00:80:77:07:01:61"))
+			{
+				var found = await Search(CancellationToken.None, 1000, ("127.0.0.160", Target.IPAddress), ("127.0.0.162", Target.BroadcastAddress),
+					("127.0.0.161", Target.BroadcastAddress), ("00:80:77:07:01:61", Target.MACAddress));
+				Assert.Equal(new[] { "127.0.0.160", "127.0.0.161" }, found.Select(d => d.Interface.IPAddress).Distinct().OrderBy(a => a));
 			}
 		}
 

@@ -89,10 +89,16 @@ namespace DeployLib
 
         ~SettingData()
         {
-            DirectoryInfo workDirInfo = new DirectoryInfo(this.WorkingDirectoryName);
-            if (workDirInfo.Exists)
+            try
             {
-                Directory.Delete(this.WorkingDirectoryName, true);
+                DirectoryInfo workDirInfo = new DirectoryInfo(this.WorkingDirectoryName);
+                if (workDirInfo.Exists)
+                {
+                    Directory.Delete(this.WorkingDirectoryName, true);
+                }
+            }
+            catch (Exception)
+            {
             }
         }
 
@@ -345,9 +351,9 @@ namespace DeployLib
 
             if (Type == DataType.EncryptedPackage)
             {
-                if (PackageEncryptPassword.Equals(PackageDecryptPassword))
+                if (string.IsNullOrEmpty(PackageEncryptPassword) || string.IsNullOrEmpty(PackageDecryptPassword) || PackageEncryptPassword.Equals(PackageDecryptPassword))
                 {
-                    SettingDebugger.Instance[DeviceForDebug].WriteLine(SettingLogger.LogLevel.Trace, "[SettingData] Setting file is encrypted package and the password match. It is processed as is.").Wait();
+                    SettingDebugger.Instance[DeviceForDebug].WriteLine(SettingLogger.LogLevel.Trace, "[SettingData] Setting file is encrypted package and the password match (or one of them is not given). It is processed as is.").Wait();
                     return File.ReadAllBytes(SettingFilePath);
                 }
                 else
@@ -413,7 +419,7 @@ namespace DeployLib
                         throw ex;
                     }
                     var data = File.ReadAllBytes(result.FullName);
-                    output.Delete(true);
+                    result.Delete();
                     return data;
                 }
                 else

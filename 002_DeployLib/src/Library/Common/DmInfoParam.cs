@@ -205,7 +205,10 @@ namespace DeployLib
                     {
                         dmInfoParam.TypeName = PjlConversionTableItem.TYPE_PJL;
                     }
-                    dmInfoParam.Value = GetValue(asciihex, dmInfoParam.TypeName);
+                    if (dmInfoParam.TypeName != null && asciihex.Length > GetValuePartIndex(asciihex))
+                    {
+                        dmInfoParam.Value = GetValue(asciihex, dmInfoParam.TypeName);
+                    }
                 }
                 return dmInfoParam;
             }

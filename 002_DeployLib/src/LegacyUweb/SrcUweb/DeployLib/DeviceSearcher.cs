@@ -181,10 +181,11 @@ namespace DeployLib
 								return matchedList.Count > 0;
 							};
 
-							// 検索対象条件がすべて見つかった場合trueで終了の条件とする
+							// 検索対象条件がすべて見つかった場合trueで終了の条件とする（ユニキャスト側にIPアドレス指定があればそちらを止めない）
 							Func<bool> funcCheckEnd = (() =>
 							{
-								return searchItems.Count == 0 && (dispatchedBroadcastAddressTargets.Count == 0);
+								return searchItemsOriginal.Count != 0 && searchItems.Count == 0 && (dispatchedBroadcastAddressTargets.Count == 0)
+									&& unicastSearchTargets.All(e => e.Value == SearchTargetType.NodeName);
 							});
 
 							var snmpSearcher = GetNewBrNetworkDeviceEnumerator(
@@ -279,10 +280,12 @@ namespace DeployLib
 
 								return result;
 							};
-							// 検索対象条件がすべて見つかった場合trueで終了の条件とする
+							// 検索対象条件がすべて見つかった場合trueで終了の条件とする（ブロードキャスト側がノード名以外を探していればそちらを止めない）
 							Func<bool> funcCheckEnd = (() =>
 							{
-								return dispatchedIPAddressTargets.Count == 0;
+								return dispatchedIPAddressTargets.Count == 0
+									&& (broadcastSearchTargets.Count == 0 || broadcastSearchTargets.Any(e => e.Value == SearchTargetType.NodeName))
+									&& broadcastSearchTargets.All(e => e.Value == SearchTargetType.NodeName || e.Value == SearchTargetType.BroadcastAddress);
 							});
 
 							var snmpSearcher = GetNewBrNetworkDeviceEnumerator(
@@ -1105,7 +1108,7 @@ namespace DeployLib
 			{
 				string connectAddress;
 				if (BrNetworkDeviceEnumerator.ValidateDeviceConnection(
-					devProf.Interface.IPAddress, devProf.Interface.NodeName, out connectAddress, "public"))
+					devProf.Interface.IPAddress, devProf.Interface.NodeName, out connectAddress, CommunityNameGet))
 				{
 
 					List<MIBQueryObject> list = new List<MIBQueryObject>
@@ -1118,7 +1121,7 @@ namespace DeployLib
 						if (snmpClient.Connect(connectAddress))
 						{
 							BrOID oid = new BrOID(snmpClient);
-							oid.EvaluateOIDs(list, 1000, 3, "public");
+							oid.EvaluateOIDs(list, 1000, 3, CommunityNameGet);
 
 							if (oidPhoenixEnabled.IsEvaluated())
 							{
