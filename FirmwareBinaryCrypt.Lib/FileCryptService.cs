@@ -65,7 +65,7 @@ namespace FirmwareBinaryCrypt.Lib
                                 {
                                     int bytesIn;
                                     byte[] buffer = new byte[4096];
-                                    while ((bytesIn = fsInput.Read(buffer, 0, 4096)) > 0)
+                                    while ((bytesIn = fsInput.Read(buffer, 0, buffer.Length)) > 0)
                                     {
                                         defStream.Write(buffer, 0, bytesIn);
                                     }
@@ -126,7 +126,7 @@ namespace FirmwareBinaryCrypt.Lib
                                 {
                                     int bytesIn;
                                     byte[] buffer = new byte[4096];
-                                    while ((bytesIn = defStream.Read(buffer, 0, 4096)) > 0)
+                                    while ((bytesIn = defStream.Read(buffer, 0, buffer.Length)) > 0)
                                     {
                                         fsOutput.Write(buffer, 0, bytesIn);
                                     }
@@ -148,8 +148,8 @@ namespace FirmwareBinaryCrypt.Lib
             byte[] saltBytes = Encoding.UTF8.GetBytes(SALT_KEY);
             Rfc2898DeriveBytes pwGen = new Rfc2898DeriveBytes(CRYPT_KEY, saltBytes) { IterationCount = 1000 };
             byte[] key = pwGen.GetBytes(keySize / 8);
-            byte[] initalizationVector = pwGen.GetBytes(blockSize / 8);
-            return (key, initalizationVector);
+            byte[] initializationVector = pwGen.GetBytes(blockSize / 8);
+            return (key, initializationVector);
         }
     }
 }
