@@ -40,8 +40,8 @@ namespace LocalFirmUpdateTool.Core.FirmUpdate
                 return (false, FirmUpdateError.Other);
             }
 
-            var check = await CheckAvaiableFirmwareBinrary(filePath, settingManager);
-            if (!check.isAvaiable)
+            var check = await CheckAvailableFirmwareBinary(filePath, settingManager);
+            if (!check.isAvailable)
             {
                 return (false, FirmUpdateError.UnsupportedFile);
             }
@@ -78,9 +78,9 @@ namespace LocalFirmUpdateTool.Core.FirmUpdate
         /// <summary>
         /// ファームウェアバイナリファイル先頭256バイトを読み込み、ファームウェアのファイルとして問題ないかをチェックするメソッド.
         /// </summary>
-        public static async Task<(bool isAvaiable, FirmBinaryType firmbinaryType)> CheckAvaiableFirmwareBinrary(string filePath, SettingManager settingManager)
+        public static async Task<(bool isAvailable, FirmBinaryType firmbinaryType)> CheckAvailableFirmwareBinary(string filePath, SettingManager settingManager)
         {
-            var isAvaiable = false;
+            var isAvailable = false;
             var firmType = FirmBinaryType.Undefined;
 
             await Task.Run(() =>
@@ -101,7 +101,7 @@ namespace LocalFirmUpdateTool.Core.FirmUpdate
                         var equalFirmDataBinaryKeyFirmList = GetSupportedFirmList(settingManager).FirstOrDefault(_ => string.Equals(_.firmName, firmDataName, StringComparison.OrdinalIgnoreCase));
                         if (!string.IsNullOrEmpty(equalFirmDataBinaryKeyFirmList.firmName))
                         {
-                            isAvaiable = true;
+                            isAvailable = true;
                             firmType = equalFirmDataBinaryKeyFirmList.binaryType;
                         }
 
@@ -113,7 +113,7 @@ namespace LocalFirmUpdateTool.Core.FirmUpdate
                 }
             });
 
-            return (isAvaiable, firmType);
+            return (isAvailable, firmType);
         }
 
         internal static string GetFirmBinaryDataName(byte[] bs)
@@ -126,16 +126,16 @@ namespace LocalFirmUpdateTool.Core.FirmUpdate
                 // 置換をここで入れても正しい文字列取得結果とはならないため、バイト配列のまま処理を行う.
                 // 置換の判定条件として、byteまたはstringへの型変換が必要。
                 // encodingをUTF-8へ変更することで、検出可能になる。
-                var asc2Num = Encoding.UTF8.GetString(bs);
+                var headText = Encoding.UTF8.GetString(bs);
 
                 var sta = "DATA=";
-                var iStart = asc2Num.IndexOf(sta);
+                var iStart = headText.IndexOf(sta);
                 if (iStart < 0) return name;
-                var afterStart = asc2Num.Substring(iStart + sta.Length);
+                var afterStart = headText.Substring(iStart + sta.Length);
 
                 var en = "\0";
-                var ienEnd = afterStart.IndexOf(en, StringComparison.Ordinal);
-                name = afterStart.Substring(0, ienEnd);
+                var iEnd = afterStart.IndexOf(en, StringComparison.Ordinal);
+                name = afterStart.Substring(0, iEnd);
             }
             catch
             {

@@ -14,9 +14,7 @@ namespace LocalFirmUpdateTool.Core.Settings
         {
             get
             {
-                var i = instance ?? new SettingManager();
-                instance = i;
-                return i;
+                return instance ?? (instance = new SettingManager());
             }
         }
 

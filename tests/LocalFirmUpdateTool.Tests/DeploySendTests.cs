@@ -166,9 +166,9 @@ namespace LocalFirmUpdateTool.Tests
 			var main = this.Firmware("main.bin", "key6main");
 			var other = this.Firmware("other.bin", "KEY6OTHER");
 
-			Assert.Equal((true, FirmBinaryType.Main), await FirmUpdateService.CheckAvaiableFirmwareBinrary(main, settings));
-			Assert.Equal((true, FirmBinaryType.Sub1), await FirmUpdateService.CheckAvaiableFirmwareBinrary(this.Firmware("sub.bin", "KEY6SUB"), settings));
-			Assert.Equal((false, FirmBinaryType.Undefined), await FirmUpdateService.CheckAvaiableFirmwareBinrary(other, settings));
+			Assert.Equal((true, FirmBinaryType.Main), await FirmUpdateService.CheckAvailableFirmwareBinary(main, settings));
+			Assert.Equal((true, FirmBinaryType.Sub1), await FirmUpdateService.CheckAvailableFirmwareBinary(this.Firmware("sub.bin", "KEY6SUB"), settings));
+			Assert.Equal((false, FirmBinaryType.Undefined), await FirmUpdateService.CheckAvailableFirmwareBinary(other, settings));
 
 			using (var printer = Printer.Start(new DeviceDescription { Address = "127.0.0.44" }))
 			{
