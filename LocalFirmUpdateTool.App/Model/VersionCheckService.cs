@@ -15,10 +15,8 @@ namespace LocalFirmUpdateTool.App.Model
             string version = "";
 
             SnmpApplicationSettings.Setup(null);
-            DeviceInterface devInf = new DeviceInterface();
             string ipAddress = "";
             string szCommunityName = SnmpApplicationSettings.CommunityNameGet;
-            string szCommunitySet = SnmpApplicationSettings.CommunityNameSet;
 
             OID_FirmwareSub1Version versionOID = new OID_FirmwareSub1Version();
 
@@ -52,12 +50,12 @@ namespace LocalFirmUpdateTool.App.Model
             }
             else if (profile.Interface.Connection == DeviceInterface.ConnectionType.USB)
             {
-                version = ValidateUsbDeviceProfile(profile);
+                version = GetUsbSub1Version(profile);
             }
             return version;
         }
 
-        private static string ValidateUsbDeviceProfile(DeviceProfile devProf, CancellationToken cancelToken = default(CancellationToken))
+        private static string GetUsbSub1Version(DeviceProfile devProf, CancellationToken cancelToken = default(CancellationToken))
         {
             OID_FirmwareSub1Version versionOID = new OID_FirmwareSub1Version();
             string version1 = $"{versionOID.Mib.Original}.1";
@@ -77,10 +75,10 @@ namespace LocalFirmUpdateTool.App.Model
             string version15 = $"{versionOID.Mib.Original}.15";
             string version16 = $"{versionOID.Mib.Original}.16";
 
-            List<string> mIBList = new List<string> { version1, version2, version3, version4, version5, version6, version7, version8, version9, version10, version11, version12, version13, version14, version15, version16 };
-            Dictionary<string, string> mIBConversionTable = new Dictionary<string, string> { { version1, PjlConversionTableItem.TYPE_CHARSTRING }, { version2, PjlConversionTableItem.TYPE_CHARSTRING }, { version3, PjlConversionTableItem.TYPE_CHARSTRING }, { version4, PjlConversionTableItem.TYPE_CHARSTRING }, { version5, PjlConversionTableItem.TYPE_CHARSTRING }, { version6, PjlConversionTableItem.TYPE_CHARSTRING }, { version7, PjlConversionTableItem.TYPE_CHARSTRING }, { version8, PjlConversionTableItem.TYPE_CHARSTRING }, { version9, PjlConversionTableItem.TYPE_CHARSTRING }, { version10, PjlConversionTableItem.TYPE_CHARSTRING }, { version11, PjlConversionTableItem.TYPE_CHARSTRING }, { version12, PjlConversionTableItem.TYPE_CHARSTRING }, { version13, PjlConversionTableItem.TYPE_CHARSTRING }, { version14, PjlConversionTableItem.TYPE_CHARSTRING }, { version15, PjlConversionTableItem.TYPE_CHARSTRING }, { version16, PjlConversionTableItem.TYPE_CHARSTRING } };
+            List<string> mibList = new List<string> { version1, version2, version3, version4, version5, version6, version7, version8, version9, version10, version11, version12, version13, version14, version15, version16 };
+            Dictionary<string, string> mibConversionTable = new Dictionary<string, string> { { version1, PjlConversionTableItem.TYPE_CHARSTRING }, { version2, PjlConversionTableItem.TYPE_CHARSTRING }, { version3, PjlConversionTableItem.TYPE_CHARSTRING }, { version4, PjlConversionTableItem.TYPE_CHARSTRING }, { version5, PjlConversionTableItem.TYPE_CHARSTRING }, { version6, PjlConversionTableItem.TYPE_CHARSTRING }, { version7, PjlConversionTableItem.TYPE_CHARSTRING }, { version8, PjlConversionTableItem.TYPE_CHARSTRING }, { version9, PjlConversionTableItem.TYPE_CHARSTRING }, { version10, PjlConversionTableItem.TYPE_CHARSTRING }, { version11, PjlConversionTableItem.TYPE_CHARSTRING }, { version12, PjlConversionTableItem.TYPE_CHARSTRING }, { version13, PjlConversionTableItem.TYPE_CHARSTRING }, { version14, PjlConversionTableItem.TYPE_CHARSTRING }, { version15, PjlConversionTableItem.TYPE_CHARSTRING }, { version16, PjlConversionTableItem.TYPE_CHARSTRING } };
 
-            Dictionary<string, object> PMLGetValues = DeviceSearcher.PMLGetValues(devProf, mIBList, mIBConversionTable, cancelToken);
+            Dictionary<string, object> PMLGetValues = DeviceSearcher.PMLGetValues(devProf, mibList, mibConversionTable, cancelToken);
             List<string> mibResults = new List<string>();
             if (PMLGetValues.ContainsKey(version1))
             {
