@@ -9,8 +9,7 @@ namespace LocalFirmUpdateTool.App.Model
 		/// </summary>
 		public static T Peek<T>(this IList<T> self)
 		{
-			var item = self[0];
-			return item;
+			return self[0];
 		}
 
 		public static T Pop<T>(this IList<T> self)

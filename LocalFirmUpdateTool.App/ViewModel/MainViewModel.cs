@@ -14,8 +14,7 @@ using System.Windows;
 
 namespace LocalFirmUpdateTool.App.ViewModel
 {
-	public class
-		MainViewModel : GalaSoft.MvvmLight.ViewModelBase
+	public class MainViewModel : GalaSoft.MvvmLight.ViewModelBase
 	{
 		public System.Collections.ObjectModel.ObservableCollection<DeviceInfoDispObj>
 			DeviceInfoDispObjCollection { get; } = new System.Collections.ObjectModel.ObservableCollection<DeviceInfoDispObj>();
@@ -25,11 +24,9 @@ namespace LocalFirmUpdateTool.App.ViewModel
 		/// <summary>
 		/// Search Device
 		/// </summary>
-		private
-			DeployLib.DeviceSearcher deviceSearcher = null;
+		private DeployLib.DeviceSearcher deviceSearcher = null;
 
-		private
-			CancellationTokenSource cancellationTokenSource = null;
+		private CancellationTokenSource cancellationTokenSource = null;
 
 		public DeviceInfoDispObj SelectedDeviceInfo
 		{
