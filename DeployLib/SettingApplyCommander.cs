@@ -79,7 +79,7 @@ namespace DeployLib
             // --- 各profileの適用タスクを実行、起動したタスクが完了するまで待つ
             var tasks = new Queue<ApplySettingTask>(profiles.Select(e => CreateSettingTask(e, logger, skipVerify)));
 
-            var applyTasks = TaskExcecutor.RunTasksInParallel(tasks, cts.Token);
+            var applyTasks = TaskExecutor.RunTasksInParallel(tasks, cts.Token);
 
             // --- 適用完了したタスクで、待機が必要なものがあるか調べる
             bool needWait = false;
@@ -126,7 +126,7 @@ namespace DeployLib
                 cts.Token.WaitHandle.WaitOne(waitTime - (int)sw.ElapsedMilliseconds);
             }
 
-            TaskExcecutor.RunTasksInParallel(finalizeTasks, cts.Token);
+            TaskExecutor.RunTasksInParallel(finalizeTasks, cts.Token);
         }
 
 

@@ -10,13 +10,13 @@ namespace DeployLib
     {
         public int ParallelExecutionCounts
         {
-            get { return TaskExcecutor.ParallelExecutionCounts; }
-            set { TaskExcecutor.ParallelExecutionCounts = value; }
+            get { return TaskExecutor.ParallelExecutionCounts; }
+            set { TaskExecutor.ParallelExecutionCounts = value; }
         }
         public SettingCommunicationMode CommunicationMode { get; set; }
 
 
-        protected ParallelTaskExecutor TaskExcecutor { get; } = new ParallelTaskExecutor();
+        protected ParallelTaskExecutor TaskExecutor { get; } = new ParallelTaskExecutor();
 
 
         protected SettingCommander()

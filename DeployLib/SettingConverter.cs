@@ -76,7 +76,7 @@ namespace DeployLib
         /// デバイス管理者権限認証が必要な機種の場合にtrueを返す。デフォルトではfalse。
         /// </summary>
         /// <returns></returns>
-        public virtual bool IsAdministoratorAuthenticationRequired()
+        public virtual bool IsAdministratorAuthenticationRequired()
         {
             return false;
         }

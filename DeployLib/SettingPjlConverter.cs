@@ -118,7 +118,7 @@ namespace DeployLib
                    };
         }
 
-        public override bool IsAdministoratorAuthenticationRequired()
+        public override bool IsAdministratorAuthenticationRequired()
         {
             return true;
         }
