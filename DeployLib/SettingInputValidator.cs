@@ -20,7 +20,7 @@ namespace DeployLib
         /// <returns>検証結果 true:正常、false:異常</returns>
         public static bool IsValid(SettingData settingData, string schemaFile)
         {
-            schemaFile = SettingUtils.GetSchemaPath(schemaFile, (SchemaDefinition.RevisionNumber)Enum.ToObject(typeof(SchemaDefinition.RevisionNumber), settingData.DeviceForDebug.JsonSchemaVersion), null);
+            schemaFile = SettingUtils.GetSchemaPath(schemaFile, (SchemaDefinition.RevisionNumber)settingData.DeviceForDebug.JsonSchemaVersion, null);
 
             // パスの指定を検証
             string jsonfile = settingData.SettingJsonPath ?? settingData.SettingFilePath;
@@ -62,7 +62,7 @@ namespace DeployLib
 
         public static bool IsValid(SettingData settingData, string schemaFile, ref List<SettingErrorInfo> errors)
         {
-            schemaFile = SettingUtils.GetSchemaPath(schemaFile, (SchemaDefinition.RevisionNumber)Enum.ToObject(typeof(SchemaDefinition.RevisionNumber), settingData.DeviceForDebug.JsonSchemaVersion), null);
+            schemaFile = SettingUtils.GetSchemaPath(schemaFile, (SchemaDefinition.RevisionNumber)settingData.DeviceForDebug.JsonSchemaVersion, null);
 
             // パスの指定を検証
             string jsonfile = settingData.SettingJsonPath ?? settingData.SettingFilePath;
@@ -103,7 +103,7 @@ namespace DeployLib
                     settingData.Settings.TryGetValue("$." + error.Path.Substring(2), out settingValue);
                     if (ValidationErrorKind.NotInEnumeration.Equals(error.Kind) && settingValue != null && "".Equals(settingValue.ToString()))
                     {
-                        if ((SchemaDefinition.RevisionNumber)Enum.ToObject(typeof(SchemaDefinition.RevisionNumber), settingData.DeviceForDebug.JsonSchemaVersion) == SchemaDefinition.RevisionNumber.V1)
+                        if ((SchemaDefinition.RevisionNumber)settingData.DeviceForDebug.JsonSchemaVersion == SchemaDefinition.RevisionNumber.V1)
                         {
                             removeFromSetting.Add("$." + error.Path.Substring(2));
                             continue; //Skip Empty Value without generating error if setting of version 1 is detect.

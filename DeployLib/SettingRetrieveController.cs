@@ -150,7 +150,7 @@ namespace DeployLib
                 isJsonOutput = finfo.Extension.ToLower().Contains("json");
             }
 
-            var json = SettingUtils.CreateDefaultJson(retrieveOptions.ConvertOptions.Schema, (SchemaDefinition.RevisionNumber)Enum.ToObject(typeof(SchemaDefinition.RevisionNumber), retrieveOptions.SchemaRevision), ClonedDevice);
+            var json = SettingUtils.CreateDefaultJson(retrieveOptions.ConvertOptions.Schema, retrieveOptions.SchemaRevision, ClonedDevice);
 
             // まず必ず一時jsonに書く
             string filename = Guid.NewGuid().ToString() + ".json";
