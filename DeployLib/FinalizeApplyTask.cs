@@ -106,11 +106,10 @@ namespace DeployLib
                                             decryptInfo.Password = oldPass;
                                             FilePackager.DecryptFile(jsonFile, jsonDecrypted, decryptInfo).Wait();
 
-                                            var fileToEncrypt = jsonDecrypted;
                                             var encryptTargetFile = new FileInfo(SettingData.SettingFilePath);
                                             var encryptInfo = new FilePackager.EncryptInfo();
                                             encryptInfo.Password = newPass;
-                                            FilePackager.EncryptFile(fileToEncrypt, encryptTargetFile, encryptInfo).Wait();
+                                            FilePackager.EncryptFile(jsonDecrypted, encryptTargetFile, encryptInfo).Wait();
                                         }
                                         else if (SettingData.Type == DeployLib.SettingData.DataType.Package)
                                         {

@@ -107,8 +107,7 @@ namespace DeployLib
 		static async Task<IBrCapabilities> GetPhoenixCapabilities(DeviceProfile device)
 		{
 			var control = Norvirex.Environment.Current.CreatePhoenixControl(device.Interface.IPAddress, UserAgent);
-			var cap = await control.ExecuteGetMfpCapabilities().ConfigureAwait(false);
-			return cap;
+			return await control.ExecuteGetMfpCapabilities().ConfigureAwait(false);
 		}
 		/// <summary>
 		///  エラーコードがListにあるものであれば前処理をスキップ、そうでないならば処理を継続。

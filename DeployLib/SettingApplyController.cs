@@ -52,8 +52,7 @@ namespace DeployLib
             {
                 await this.WriteDebugLog(SettingLogger.LogLevel.Information, "**** End Apply ****").ConfigureAwait(false);
 
-                var seeionManager = PhoenixSessionManager.Instance;
-                seeionManager.RemoveSessionObject(this.ApplyOptions.ApplyID);
+                PhoenixSessionManager.Instance.RemoveSessionObject(this.ApplyOptions.ApplyID);
             }
         }
 

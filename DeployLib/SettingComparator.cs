@@ -100,8 +100,7 @@ namespace DeployLib
                     string actualStr = Encoding.UTF8.GetString((byte[])actual);
                     if (!expectedStr.Equals(actualStr))
                     {
-                        object actualCopy = actualStr;
-                        diff = new CompareResult.Diff(jsonPath, expected, actualCopy);
+                        diff = new CompareResult.Diff(jsonPath, expected, actualStr);
                     }
                 }
                 else if (expected is byte[] && actual is string)
@@ -110,8 +109,7 @@ namespace DeployLib
                     string actualStr = (string)actual;
                     if (!expectedStr.Equals(actualStr))
                     {
-                        object expectedCopy = expectedStr;
-                        diff = new CompareResult.Diff(jsonPath, expectedCopy, actual);
+                        diff = new CompareResult.Diff(jsonPath, expectedStr, actual);
                     }
                 }
                 else if (expected is byte[] && actual is byte[]) // EEプロパティの場合

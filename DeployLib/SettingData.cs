@@ -72,7 +72,6 @@ namespace DeployLib
 
         public SettingData(string workdir=null)
         {
-            this.WorkingDirectoryName = workdir;
             this.WorkingDirectoryName = workdir ?? SettingUtils.GetWorkDirectoryName();
         }
 
