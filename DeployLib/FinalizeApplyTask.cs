@@ -100,27 +100,27 @@ namespace DeployLib
                                             var dir = new DirectoryInfo(SettingUtils.GetWorkDirectoryName());
                                             dir.Create();
 
-                                            var jsonFile = new FileInfo(SettingData.SettingFilePath);
-                                            var jsonDecrypted = new FileInfo(Path.Combine(dir.FullName, "decrypt.dpk"));
+                                            var packageFile = new FileInfo(SettingData.SettingFilePath);
+                                            var decryptedPackage = new FileInfo(Path.Combine(dir.FullName, "decrypt.dpk"));
                                             var decryptInfo = new FilePackager.EncryptInfo();
                                             decryptInfo.Password = oldPass;
-                                            FilePackager.DecryptFile(jsonFile, jsonDecrypted, decryptInfo).Wait();
+                                            FilePackager.DecryptFile(packageFile, decryptedPackage, decryptInfo).Wait();
 
                                             var encryptTargetFile = new FileInfo(SettingData.SettingFilePath);
                                             var encryptInfo = new FilePackager.EncryptInfo();
                                             encryptInfo.Password = newPass;
-                                            FilePackager.EncryptFile(jsonDecrypted, encryptTargetFile, encryptInfo).Wait();
+                                            FilePackager.EncryptFile(decryptedPackage, encryptTargetFile, encryptInfo).Wait();
                                         }
                                         else if (SettingData.Type == DeployLib.SettingData.DataType.Package)
                                         {
                                             var dir = new DirectoryInfo(SettingUtils.GetWorkDirectoryName());
                                             dir.Create();
 
-                                            var jsonFile = new FileInfo(SettingData.SettingFilePath);
+                                            var packageFile = new FileInfo(SettingData.SettingFilePath);
                                             var encryptTargetFile = new FileInfo(SettingData.SettingFilePath);
                                             var encryptInfo = new FilePackager.EncryptInfo();
                                             encryptInfo.Password = newPass;
-                                            FilePackager.EncryptFile(jsonFile, encryptTargetFile, encryptInfo).Wait();
+                                            FilePackager.EncryptFile(packageFile, encryptTargetFile, encryptInfo).Wait();
                                         }
 
                                         SettingData.PackageDecryptPassword = newPass;

@@ -44,20 +44,20 @@ namespace DeployLib
 
             using (var phoenixEx = new PhoenixSessionManager.PhoenixSessionManagerMaintainer(CommunicationMode))
             {
-                var _taskStack = new Stack<SettingProfile>(profiles);
+                var taskStack = new Stack<SettingProfile>(profiles);
                 await Task.Run(() =>
                 {
                     var taskQueue = new List<Tuple<SettingProfile, Task<object>>>();
-                    while (_taskStack.Count > 0 || taskQueue.Count > 0)
+                    while (taskStack.Count > 0 || taskQueue.Count > 0)
                     {
-                        if (_taskStack.Count > 0)
+                        if (taskStack.Count > 0)
                         {
                             for (int i = taskQueue.Count; i < parallelProcessingLimits; i++)
                             {
-                                var profile = _taskStack.Pop();
+                                var profile = taskStack.Pop();
                                 var task = CreateExecutionTask(profile, logger, cancelToken);
                                 taskQueue.Add(new Tuple<SettingProfile, Task<object>>(profile, task));
-                                if (_taskStack.Count == 0) break;
+                                if (taskStack.Count == 0) break;
                             }
                         }
 

@@ -115,8 +115,8 @@ namespace DeployLib
 				}
 
 				// Attempt to obtain JProperty instance by specifying a JSON path.
-				var tmp = cont.Property(pathValue);
-				if (tmp == null)
+				var existing = cont.Property(pathValue);
+				if (existing == null)
 				{
 					// If target JProperty instance does not exist, add a new one with an empty object.
 					var subTree = new JObject();
@@ -127,7 +127,7 @@ namespace DeployLib
 				else
 				{
 					// If target JProperty instance exists, save for a value container in next loop.
-					prop = tmp;
+					prop = existing;
 					cont = prop.Value as JObject;
 				}
 				// Remaining number of JPath elements must be positive to continue.

@@ -86,15 +86,15 @@ namespace DeployLib
                 options.Schema);
 
             var pjlHelper = new SettingPjlConvertHelper(options);
-            var obj = pjlHelper.AnalyzeAcquiredDataPjl(data, ref errors);
+            var settings = pjlHelper.AnalyzeAcquiredDataPjl(data, ref errors);
 
             return new SettingData(null)
                    {
                        Type = SettingData.DataType.PlainJson,
-                       Settings = obj,
+                       Settings = settings,
                        IsRebootRequired = IsDeviceRebootRequired(
                            options.PjlConversionTable,
-                           new List<string>(obj.Keys))
+                           new List<string>(settings.Keys))
                    };
         }
 

@@ -140,7 +140,7 @@ namespace DeployLib
             new FilePackager(workDir).DPKArchive(new List<FileInfo> { json }, workDir, "output" + output.Extension, encryptInfo).Result.CopyTo(output.FullName, true);
         }
 
-        private static string CreateDefaultJsonFile(string workingFolder, RetrieveOptions retrieveOptions, DeviceProfile ClonedDevice)
+        private static string CreateDefaultJsonFile(string workingFolder, RetrieveOptions retrieveOptions, DeviceProfile device)
         {
             // 単にjsonかどうかだけで判定すれば良い（dpkはdpkのみ）
             var isJsonOutput = false;
@@ -150,7 +150,7 @@ namespace DeployLib
                 isJsonOutput = finfo.Extension.ToLower().Contains("json");
             }
 
-            var json = SettingUtils.CreateDefaultJson(retrieveOptions.ConvertOptions.Schema, retrieveOptions.SchemaRevision, ClonedDevice);
+            var json = SettingUtils.CreateDefaultJson(retrieveOptions.ConvertOptions.Schema, retrieveOptions.SchemaRevision, device);
 
             // まず必ず一時jsonに書く
             string filename = Guid.NewGuid().ToString() + ".json";
