@@ -10,13 +10,13 @@ namespace DeployLib
     {
         public int ParallelExecutionCounts
         {
-            get { return TaskExcecutor.ParallelExecutionCounts; }
-            set { TaskExcecutor.ParallelExecutionCounts = value; }
+            get { return TaskExecutor.ParallelExecutionCounts; }
+            set { TaskExecutor.ParallelExecutionCounts = value; }
         }
         public SettingCommunicationMode CommunicationMode { get; set; }
 
 
-        protected ParallelTaskExecutor TaskExcecutor { get; } = new ParallelTaskExecutor();
+        protected ParallelTaskExecutor TaskExecutor { get; } = new ParallelTaskExecutor();
 
 
         protected SettingCommander()
@@ -44,20 +44,20 @@ namespace DeployLib
 
             using (var phoenixEx = new PhoenixSessionManager.PhoenixSessionManagerMaintainer(CommunicationMode))
             {
-                var _taskStack = new Stack<SettingProfile>(profiles);
+                var taskStack = new Stack<SettingProfile>(profiles);
                 await Task.Run(() =>
                 {
                     var taskQueue = new List<Tuple<SettingProfile, Task<object>>>();
-                    while (_taskStack.Count > 0 || taskQueue.Count > 0)
+                    while (taskStack.Count > 0 || taskQueue.Count > 0)
                     {
-                        if (_taskStack.Count > 0)
+                        if (taskStack.Count > 0)
                         {
                             for (int i = taskQueue.Count; i < parallelProcessingLimits; i++)
                             {
-                                var profile = _taskStack.Pop();
+                                var profile = taskStack.Pop();
                                 var task = CreateExecutionTask(profile, logger, cancelToken);
                                 taskQueue.Add(new Tuple<SettingProfile, Task<object>>(profile, task));
-                                if (_taskStack.Count == 0) break;
+                                if (taskStack.Count == 0) break;
                             }
                         }
 
