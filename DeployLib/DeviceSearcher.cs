@@ -877,7 +877,7 @@ namespace DeployLib
 						if (snmpClient.Connect(connectAddress))
 						{
 							var oid = new BrOID(snmpClient);
-							oid.EvaluateOIDs(list, 1000, 3, CommunityNameGet);
+							oid.EvaluateOIDs(list, TimeOutTime, TryCount, CommunityNameGet);
 
 							if (oidRTCSupport.IsEvaluated())
 							{
@@ -1002,7 +1002,7 @@ namespace DeployLib
 						if (snmpClient.Connect(connectAddress))
 						{
 							var oid = new BrOID(snmpClient);
-							oid.EvaluateOIDs(list, 1000, 3, CommunityNameGet);
+							oid.EvaluateOIDs(list, TimeOutTime, TryCount, CommunityNameGet);
 
 							if (oidJsonSchema.IsEvaluated())
 							{
@@ -1063,7 +1063,7 @@ namespace DeployLib
 						if (snmpClient.Connect(connectAddress))
 						{
 							var oid = new BrOID(snmpClient);
-							oid.EvaluateOIDs(list, 1000, 3, CommunityNameGet);
+							oid.EvaluateOIDs(list, TimeOutTime, TryCount, CommunityNameGet);
 
 							if (oidFirmwareDescription.IsEvaluated())
 							{
@@ -1121,7 +1121,7 @@ namespace DeployLib
 						if (snmpClient.Connect(connectAddress))
 						{
 							BrOID oid = new BrOID(snmpClient);
-							oid.EvaluateOIDs(list, 1000, 3, CommunityNameGet);
+							oid.EvaluateOIDs(list, TimeOutTime, TryCount, CommunityNameGet);
 
 							if (oidPhoenixEnabled.IsEvaluated())
 							{
@@ -1438,7 +1438,7 @@ namespace DeployLib
 					var list = new List<MIBQueryObject> { check };
 
 					var oid = new BrOID(client);
-					oid.EvaluateOIDs(list, 1000, 3, CommunityNameGet);
+					oid.EvaluateOIDs(list, TimeOutTime, TryCount, CommunityNameGet);
 
 					if (check.IsEvaluated())
 					{
@@ -1522,9 +1522,9 @@ namespace DeployLib
 
 								var brOid = new BrOID(snmpClient);
 								// 文字セットを取得する
-								BrCharacterSet cs = brOid.GetDeviceCharacterSet(1000, 3, CommunityNameGet);
+								BrCharacterSet cs = brOid.GetDeviceCharacterSet(TimeOutTime, TryCount, CommunityNameGet);
 
-								brOid.EvaluateOIDs(new List<MIBQueryObject> { ocNegEnccVer }, 1000, 3, CommunityNameGet);
+								brOid.EvaluateOIDs(new List<MIBQueryObject> { ocNegEnccVer }, TimeOutTime, TryCount, CommunityNameGet);
 								if (!ocNegEnccVer.IsEvaluated())
 								{
 									// 通信失敗
@@ -1536,7 +1536,7 @@ namespace DeployLib
 								if (ev > 0)
 								{
 									var ocNegChgVer = new OID_DeviceNegotiationPasswordChangeVer();
-									brOid.EvaluateOIDs(new List<MIBQueryObject> { ocNegChgVer }, 1000, 3, CommunityNameGet);
+									brOid.EvaluateOIDs(new List<MIBQueryObject> { ocNegChgVer }, TimeOutTime, TryCount, CommunityNameGet);
 									if (ocNegChgVer.IsEvaluated())
 									{
 										ocNegChgVer.GetValue();
@@ -1561,7 +1561,7 @@ namespace DeployLib
 									var ocPwVerify = new BrOIDSetter.OID_PasswordVerify(devicePass);
 
 									new BrOIDSetter(snmpClient).UpdateOIDs(
-										new List<BrOIDSetter.MIBSetObject> { ocPwVerify }, 1000, 3, CommunityNameSet);
+										new List<BrOIDSetter.MIBSetObject> { ocPwVerify }, TimeOutTime, TryCount, CommunityNameSet);
 
 									if (ocPwVerify.IsEvaluated())
 									{
@@ -1580,7 +1580,7 @@ namespace DeployLib
 								{
 
 									OID_DeviceNegoticationGetChallenge ocNegGetChallenge = new OID_DeviceNegoticationGetChallenge();
-									brOid.EvaluateOIDs(new List<MIBQueryObject> { ocNegGetChallenge }, 1000, 3, CommunityNameGet);
+									brOid.EvaluateOIDs(new List<MIBQueryObject> { ocNegGetChallenge }, TimeOutTime, TryCount, CommunityNameGet);
 									if (!ocNegGetChallenge.IsEvaluated())
 									{
 										// 通信失敗
@@ -1649,7 +1649,7 @@ namespace DeployLib
 									// トークンをセットする
 									BrOIDSetter.OID_DeviceNegotiationConfirmPassword ocNegConfirmPassword = new BrOIDSetter.OID_DeviceNegotiationConfirmPassword(result);
 									new BrOIDSetter(snmpClient).UpdateOIDs(
-											new List<BrOIDSetter.MIBSetObject> { ocNegConfirmPassword }, 1000, 3, CommunityNameSet);
+											new List<BrOIDSetter.MIBSetObject> { ocNegConfirmPassword }, TimeOutTime, TryCount, CommunityNameSet);
 
 									if (ocNegConfirmPassword.IsEvaluated())
 									{
@@ -1731,10 +1731,10 @@ namespace DeployLib
 								var brOid = new BrOID(snmpClient);
 
 								// 文字セットを取得する
-								BrCharacterSet cs = brOid.GetDeviceCharacterSet(1000, 3, CommunityNameGet);
+								BrCharacterSet cs = brOid.GetDeviceCharacterSet(TimeOutTime, TryCount, CommunityNameGet);
 
 								var ocNegChgVer = new OID_DeviceNegotiationPasswordChangeVer();
-								brOid.EvaluateOIDs(new List<MIBQueryObject> { ocNegChgVer }, 1000, 3, CommunityNameGet);
+								brOid.EvaluateOIDs(new List<MIBQueryObject> { ocNegChgVer }, TimeOutTime, TryCount, CommunityNameGet);
 								if (!ocNegChgVer.IsEvaluated())
 								{
 									// 通信失敗
@@ -1749,7 +1749,7 @@ namespace DeployLib
 								if (cv > 0)
 								{
 									var ocNegGetChallenge = new OID_DeviceNegoticationGetChallenge();
-									brOid.EvaluateOIDs(new List<MIBQueryObject> { ocNegGetChallenge }, 1000, 3, CommunityNameGet);
+									brOid.EvaluateOIDs(new List<MIBQueryObject> { ocNegGetChallenge }, TimeOutTime, TryCount, CommunityNameGet);
 									if (!ocNegGetChallenge.IsEvaluated())
 									{
 										// 通信失敗
@@ -1761,7 +1761,7 @@ namespace DeployLib
 									var ocNegChgPass = new OID_DeviceNegotiationChangePassword(
 										EncryptData(MakeA2_1(negot, h_a1, target), h_a1));
 									new BrOIDSetter(snmpClient).UpdateOIDs(
-										new List<BrOIDSetter.MIBSetObject> { ocNegChgPass }, 1000, 3, CommunityNameSet);
+										new List<BrOIDSetter.MIBSetObject> { ocNegChgPass }, TimeOutTime, TryCount, CommunityNameSet);
 
 									if (!ocNegChgPass.IsEvaluated())
 									{
@@ -1773,7 +1773,7 @@ namespace DeployLib
 								}
 								
 								var ocNegotiationEncryptVer = new OID_DeviceNegotiationEncryptVer();
-								brOid.EvaluateOIDs(new List<MIBQueryObject> { ocNegotiationEncryptVer }, 1000, 3, CommunityNameGet);
+								brOid.EvaluateOIDs(new List<MIBQueryObject> { ocNegotiationEncryptVer }, TimeOutTime, TryCount, CommunityNameGet);
 								if (!ocNegotiationEncryptVer.IsEvaluated())
 								{
 									// 通信失敗
@@ -1787,7 +1787,7 @@ namespace DeployLib
 								if (ev > 0)
 								{
 									var ocNegGetChallenge = new OID_DeviceNegoticationGetChallenge();
-									brOid.EvaluateOIDs(new List<MIBQueryObject> { ocNegGetChallenge }, 1000, 3, CommunityNameGet);
+									brOid.EvaluateOIDs(new List<MIBQueryObject> { ocNegGetChallenge }, TimeOutTime, TryCount, CommunityNameGet);
 									if (!ocNegGetChallenge.IsEvaluated())
 									{
 										// 通信失敗
@@ -1800,7 +1800,7 @@ namespace DeployLib
 									var ocNegChgPass = new OID_DeviceNegotiationChangePassword(
 										EncryptData(MakeA2_2(negot, oldPasswordSha1, newPasswordSha1), oldPasswordSha1));
 									new BrOIDSetter(snmpClient).UpdateOIDs(
-										new List<BrOIDSetter.MIBSetObject> { ocNegChgPass }, 1000, 3, CommunityNameSet);
+										new List<BrOIDSetter.MIBSetObject> { ocNegChgPass }, TimeOutTime, TryCount, CommunityNameSet);
 									if (!ocNegChgPass.IsEvaluated())
 									{
 										// 通信失敗
@@ -1826,7 +1826,7 @@ namespace DeployLib
 								{
 									var ocNegConfirmPassword = new BrOIDSetter.OID_Password(devicePass);
 									new BrOIDSetter(snmpClient).UpdateOIDs(
-										new List<BrOIDSetter.MIBSetObject> { ocNegConfirmPassword }, 1000, 3, CommunityNameSet);
+										new List<BrOIDSetter.MIBSetObject> { ocNegConfirmPassword }, TimeOutTime, TryCount, CommunityNameSet);
 
 									if (!ocNegConfirmPassword.IsEvaluated())
 									{
