@@ -121,8 +121,8 @@ namespace DeployLib
             }
 
             oiddepthString = oidString.Split('.').Length.ToString("X2");
-            var aInt = oidString.Split('.').ToList().Select(item => int.Parse(item).ToString("X4"));
-            oidparamString = String.Join("", aInt.ToArray());
+            var oidParamHexes = oidString.Split('.').ToList().Select(item => int.Parse(item).ToString("X4"));
+            oidparamString = String.Join("", oidParamHexes.ToArray());
             sb.Append(oidflagString).Append(oiddepthString).Append(oidparamString);
 
             return sb.ToString();

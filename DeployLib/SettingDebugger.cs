@@ -8,7 +8,7 @@ namespace DeployLib
 {
 	public class SettingDebugger
 	{
-		private static readonly string LOG_EXT = "debug.log";
+		private static readonly string LOG_FILE_NAME = "debug.log";
 		private static SettingDebugger _instance = null;
 		private static DebugOption _option = null;
 		
@@ -78,7 +78,7 @@ namespace DeployLib
 				var log = new SettingLogger.LogOption();
 				log.WithDateTime = true;
 				log.Level = ConvertToLogLevel(debugOption.LogLevel);
-				log.Output = new SettingLogger.LogOutput() { OutputFile = Path.Combine(_outputPath, LOG_EXT) };
+				log.Output = new SettingLogger.LogOutput() { OutputFile = Path.Combine(_outputPath, LOG_FILE_NAME) };
 
 				log.Output.Target = SettingLogger.OutputTarget.FILE;
 				_logger = SettingLogger.CreatePartialLogger(log, false);
