@@ -20,7 +20,7 @@ namespace DeployLib
 			public bool SkipVerify { get; set; }
 
 			[JsonProperty("apply_empty_string")]
-			public SendingEmptyStringToDeviceSettings SendStringEmplySettings { get; set; }
+			public SendingEmptyStringToDeviceSettings SendStringEmptySettings { get; set; }
 
 			[JsonProperty("search_timeout")]
 			public int SearchTimeout { get; set; } = 30 * 1000;

@@ -1518,19 +1518,19 @@ namespace DeployLib
 						{
 							if (snmpClient.Connect(connectAddress))
 							{
-								var ocNegEnccVer = new OID_DeviceNegotiationEncryptVer();
+								var ocNegEncVer = new OID_DeviceNegotiationEncryptVer();
 
 								var brOid = new BrOID(snmpClient);
 								// 文字セットを取得する
 								BrCharacterSet cs = brOid.GetDeviceCharacterSet(TimeOutTime, TryCount, CommunityNameGet);
 
-								brOid.EvaluateOIDs(new List<MIBQueryObject> { ocNegEnccVer }, TimeOutTime, TryCount, CommunityNameGet);
-								if (!ocNegEnccVer.IsEvaluated())
+								brOid.EvaluateOIDs(new List<MIBQueryObject> { ocNegEncVer }, TimeOutTime, TryCount, CommunityNameGet);
+								if (!ocNegEncVer.IsEvaluated())
 								{
 									// 通信失敗
 									throw new Exception();
 								}
-								int? enNum = ocNegEnccVer.GetValue();
+								int? enNum = ocNegEncVer.GetValue();
 								ev = enNum.HasValue ? enNum.GetValueOrDefault() : 0;
 
 								if (ev > 0)

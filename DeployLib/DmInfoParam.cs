@@ -424,7 +424,7 @@ namespace DeployLib
             }
             if (typeName.Equals(PjlConversionTableItem.TYPE_PJL))
             {
-                return new NopeTypeConverter();
+                return new NopTypeConverter();
             }
             throw new NotSupportedException();
         }
@@ -745,7 +745,7 @@ namespace DeployLib
             }
         }
 
-        internal class NopeTypeConverter : TypeConverter
+        internal class NopTypeConverter : TypeConverter
         {
             public object ConvertBackward(string input)
             {

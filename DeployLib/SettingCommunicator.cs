@@ -48,17 +48,17 @@ namespace DeployLib
                 int nReturn = 0;
                 int nWrite = 0;
                 WriteAllBytesDebug(GetDumpFileNameWithCurrentTimeStamp("send"), writeData, devProfile);
-                using (var controler = new PrintPortController(token))
+                using (var controller = new PrintPortController(token))
                 {
-                    controler.ReadTimeout = 100;
-                    controler.WriteTimeout = 100;
-                    if (controler.Connect(devProfile))
+                    controller.ReadTimeout = 100;
+                    controller.WriteTimeout = 100;
+                    if (controller.Connect(devProfile))
                     {
                         // 書き込み
                         while (nWrite < writeData.Length)
                         {
                             int nRemaining = writeData.Length - nWrite;
-                            int nTemp = controler.WriteData(writeData, nWrite, nRemaining);
+                            int nTemp = controller.WriteData(writeData, nWrite, nRemaining);
                             if (nTemp < 0)
                             {
                                 break;
@@ -107,18 +107,18 @@ namespace DeployLib
                 Byte[] bytes = null;
                 bool isTimeoutOccured = false;
                 WriteAllBytesDebug(GetDumpFileNameWithCurrentTimeStamp("readreq"), writeData, devProfile);
-                using (var controler = new PrintPortController(token))
+                using (var controller = new PrintPortController(token))
                 {
-                    controler.ReadTimeout = 100;
-                    controler.WriteTimeout = 100;
-                    if (controler.Connect(devProfile))
+                    controller.ReadTimeout = 100;
+                    controller.WriteTimeout = 100;
+                    if (controller.Connect(devProfile))
                     {
                         // 書き込み
                         int nWrite = 0;
                         while (nWrite < writeData.Length)
                         {
                             int nRemaining = writeData.Length - nWrite;
-                            int nTemp = controler.WriteData(writeData, nWrite, nRemaining);
+                            int nTemp = controller.WriteData(writeData, nWrite, nRemaining);
                             if (nTemp < 0)
                             {
                                 break;
@@ -137,7 +137,7 @@ namespace DeployLib
                             {
                                 int nLength = 0;
                                 byte[] abyteTemp = new byte[1024];
-                                while ((nLength = controler.ReadData(abyteTemp, 0, abyteTemp.Length)) >= 0)
+                                while ((nLength = controller.ReadData(abyteTemp, 0, abyteTemp.Length)) >= 0)
                                 {
                                     // 受信データが０バイトの場合は、継続か終了か
                                     if (nLength == 0)
@@ -214,11 +214,11 @@ namespace DeployLib
           {
               await SettingDebugger.Instance[devProfile].WriteLine(SettingLogger.LogLevel.Trace, "[SettingCommunicator.Read] Start reading...").ConfigureAwait(false);
               Byte[] bytes = null;
-              using (var controler = new PrintPortController(token))
+              using (var controller = new PrintPortController(token))
               {
-                  controler.ReadTimeout = 100;
-                  controler.WriteTimeout = 100;
-                  if (controler.Connect(devProfile))
+                  controller.ReadTimeout = 100;
+                  controller.WriteTimeout = 100;
+                  if (controller.Connect(devProfile))
                   {
                       // データ読み込み
                       int nReadCount = 0;
@@ -226,7 +226,7 @@ namespace DeployLib
                       {
                           int nLength = 0;
                           byte[] abyteTemp = new byte[1024];
-                          while ((nLength = controler.ReadData(abyteTemp, 0, abyteTemp.Length)) >= 0)
+                          while ((nLength = controller.ReadData(abyteTemp, 0, abyteTemp.Length)) >= 0)
                           {
                               // 受信データが０バイトの場合は、継続か終了か
                               if (nLength == 0)

@@ -187,7 +187,7 @@ namespace LocalFirmUpdateTool.Tests
 			var manager = new AppSettingsManager();
 			Assert.True(await manager.Load(path));
 			Assert.Equal(new[] { ItemOfSettingFileType.LanNodeName, ItemOfSettingFileType.Contact, ItemOfSettingFileType.Location },
-				manager.AppSettings.SendStringEmplySettings.GetSendEmptyStringItems());
+				manager.AppSettings.SendStringEmptySettings.GetSendEmptyStringItems());
 			Assert.Equal(2, manager.AppSettings.Debug.LogLevel);
 			Assert.Equal("internal6", manager.AppSettings.SnmpSettings.SnmpV1V2cModeSettings.CommunityNameSet);
 		}
