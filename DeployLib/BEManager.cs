@@ -37,8 +37,7 @@ namespace DeployLib
 
 		public static byte[] ConvertToOutputData(string data)
 		{
-			var payload = XorCipher.Apply(Encoding.UTF8.GetBytes(data));
-			return payload;
+			return XorCipher.Apply(Encoding.UTF8.GetBytes(data));
 		}
 
 		public static string ConvertToInputData(byte[] data)

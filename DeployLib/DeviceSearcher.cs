@@ -917,7 +917,7 @@ namespace DeployLib
 		/// </summary>
 		public static bool CheckUsbPmlResponse(DeviceProfile devProf, CancellationToken? cancelToken = null)
 		{
-			var data = Encoding.ASCII.GetBytes(PJL_ECHO).ToArray();
+			var data = Encoding.ASCII.GetBytes(PJL_ECHO);
 
 			using (var portController = new PrintPortController(cancelToken ?? new CancellationTokenSource().Token))
 			{
@@ -1934,9 +1934,7 @@ namespace DeployLib
 		{
 			var utf8byte = Encoding.UTF8.GetBytes(data);
 			var sha1 = new SHA1CryptoServiceProvider();
-			var hash = sha1.ComputeHash(utf8byte);
-
-			return hash;
+			return sha1.ComputeHash(utf8byte);
 		}
 
 		/// <summary>

@@ -260,8 +260,7 @@ namespace DeployLib
         internal static ErrorType GetErrorType(string asciihex)
         {
             byte errorCode = Convert.ToByte(asciihex.Substring(2, 2), 16);
-            var errorType = ErrorDic[errorCode];
-            return errorType;
+            return ErrorDic[errorCode];
         }
 
         internal static string GetOid(string asciihex)
@@ -324,8 +323,7 @@ namespace DeployLib
             {
                 oidLengthIndex += 2;
             }
-            int oidLength = Convert.ToByte(asciihex.Substring(oidLengthIndex, 2), 16);
-            return oidLength;
+            return Convert.ToByte(asciihex.Substring(oidLengthIndex, 2), 16);
         }
 
         internal static int GetValuePartIndex(string asciihex)
@@ -336,15 +334,13 @@ namespace DeployLib
                 valueLengthIndex += 2;
             }
             int oidLength = GetOidLength(asciihex);
-            int valueIndex = valueLengthIndex + 4 * oidLength;
-            return valueIndex;
+            return valueLengthIndex + 4 * oidLength;
         }
 
         internal static int GetValueLength(string asciihex)
         {
             int valueIndex = GetValuePartIndex(asciihex);
-            int valueLength = Convert.ToByte(asciihex.Substring(valueIndex + 2, 2), 16);
-            return valueLength;
+            return Convert.ToByte(asciihex.Substring(valueIndex + 2, 2), 16);
         }
 
         internal static object GetValue(string asciihex, string typeName)
@@ -380,8 +376,7 @@ namespace DeployLib
                 byteList.Add(b);
             }
             var year = byteList[0] * 256 + byteList[1];
-            var dateTime = new DateTime(year, byteList[2], byteList[3], byteList[4], byteList[5], byteList[6], byteList[7]);
-            return dateTime;
+            return new DateTime(year, byteList[2], byteList[3], byteList[4], byteList[5], byteList[6], byteList[7]);
         }
 
         internal static TypeConverter GetTypeConverter(string typeName)
@@ -476,8 +471,7 @@ namespace DeployLib
                     var b = Convert.ToByte(input.Substring(i, 2), 16);
                     byteList.Add(b);
                 }
-                var value = SettingUtils.ByteArrayToInteger(byteList.ToArray());
-                return value;
+                return SettingUtils.ByteArrayToInteger(byteList.ToArray());
             }
         }
 
