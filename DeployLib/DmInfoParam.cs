@@ -121,8 +121,8 @@ namespace DeployLib
             }
 
             oiddepthString = oidString.Split('.').Length.ToString("X2");
-            var aInt = oidString.Split('.').ToList().Select(item => int.Parse(item).ToString("X4"));
-            oidparamString = String.Join("", aInt.ToArray());
+            var oidParamHexes = oidString.Split('.').ToList().Select(item => int.Parse(item).ToString("X4"));
+            oidparamString = String.Join("", oidParamHexes.ToArray());
             sb.Append(oidflagString).Append(oiddepthString).Append(oidparamString);
 
             return sb.ToString();
@@ -260,8 +260,7 @@ namespace DeployLib
         internal static ErrorType GetErrorType(string asciihex)
         {
             byte errorCode = Convert.ToByte(asciihex.Substring(2, 2), 16);
-            var errorType = ErrorDic[errorCode];
-            return errorType;
+            return ErrorDic[errorCode];
         }
 
         internal static string GetOid(string asciihex)
@@ -324,8 +323,7 @@ namespace DeployLib
             {
                 oidLengthIndex += 2;
             }
-            int oidLength = Convert.ToByte(asciihex.Substring(oidLengthIndex, 2), 16);
-            return oidLength;
+            return Convert.ToByte(asciihex.Substring(oidLengthIndex, 2), 16);
         }
 
         internal static int GetValuePartIndex(string asciihex)
@@ -336,15 +334,13 @@ namespace DeployLib
                 valueLengthIndex += 2;
             }
             int oidLength = GetOidLength(asciihex);
-            int valueIndex = valueLengthIndex + 4 * oidLength;
-            return valueIndex;
+            return valueLengthIndex + 4 * oidLength;
         }
 
         internal static int GetValueLength(string asciihex)
         {
             int valueIndex = GetValuePartIndex(asciihex);
-            int valueLength = Convert.ToByte(asciihex.Substring(valueIndex + 2, 2), 16);
-            return valueLength;
+            return Convert.ToByte(asciihex.Substring(valueIndex + 2, 2), 16);
         }
 
         internal static object GetValue(string asciihex, string typeName)
@@ -380,8 +376,7 @@ namespace DeployLib
                 byteList.Add(b);
             }
             var year = byteList[0] * 256 + byteList[1];
-            var dateTime = new DateTime(year, byteList[2], byteList[3], byteList[4], byteList[5], byteList[6], byteList[7]);
-            return dateTime;
+            return new DateTime(year, byteList[2], byteList[3], byteList[4], byteList[5], byteList[6], byteList[7]);
         }
 
         internal static TypeConverter GetTypeConverter(string typeName)
@@ -424,7 +419,7 @@ namespace DeployLib
             }
             if (typeName.Equals(PjlConversionTableItem.TYPE_PJL))
             {
-                return new NopeTypeConverter();
+                return new NopTypeConverter();
             }
             throw new NotSupportedException();
         }
@@ -476,8 +471,7 @@ namespace DeployLib
                     var b = Convert.ToByte(input.Substring(i, 2), 16);
                     byteList.Add(b);
                 }
-                var value = SettingUtils.ByteArrayToInteger(byteList.ToArray());
-                return value;
+                return SettingUtils.ByteArrayToInteger(byteList.ToArray());
             }
         }
 
@@ -745,7 +739,7 @@ namespace DeployLib
             }
         }
 
-        internal class NopeTypeConverter : TypeConverter
+        internal class NopTypeConverter : TypeConverter
         {
             public object ConvertBackward(string input)
             {
