@@ -279,14 +279,14 @@ namespace Norvirex.Common.DeviceControl
             public BrMIB Mib { get; protected set; }
             public MIBQueryType MibType { get; private set; }
             //*******************************************************************
-            public MIBQueryObject(MIBQueryType m, string o)
+            public MIBQueryObject(MIBQueryType mibType, string oid)
             {
-                MibType = m;
+                MibType = mibType;
 
                 if (MibType == MIBQueryType.Table)
                 {
                     Entries = new List<MIBQueryObject>();
-                    Mib = new BrMIB(o);
+                    Mib = new BrMIB(oid);
                 }
                 else
                 {
@@ -294,11 +294,11 @@ namespace Norvirex.Common.DeviceControl
 
                     if (MibType == MIBQueryType.Scalar)
                     {
-                        Mib = new BrMIB(o + ".0");
+                        Mib = new BrMIB(oid + ".0");
                     }
                     else
                     {
-                        Mib = new BrMIB(o);
+                        Mib = new BrMIB(oid);
                     }
                 }
             }
@@ -314,14 +314,14 @@ namespace Norvirex.Common.DeviceControl
                 }
             }
             //*******************************************************************
-            public MIBQueryObject(string o, MIBQueryObject parent)
+            public MIBQueryObject(string oid, MIBQueryObject parent)
             {
                 _parent = parent;
 
                 MibType = MIBQueryType.TableEntry;
 
                 OidType = _parent.OidType;
-                Mib = new BrMIB(o);
+                Mib = new BrMIB(oid);
             }
             //*******************************************************************
             internal void InitializeQuery()
@@ -373,8 +373,8 @@ namespace Norvirex.Common.DeviceControl
         public class StringMIBQueryObject : MIBQueryObject
         {
             //*******************************************************************
-            public StringMIBQueryObject(MIBQueryType m, string o)
-                : base(m, o)
+            public StringMIBQueryObject(MIBQueryType mibType, string oid)
+                : base(mibType, oid)
             {
             }
             //*******************************************************************
@@ -405,7 +405,7 @@ namespace Norvirex.Common.DeviceControl
         public class BooleanMIBQueryObject : MIBQueryObject
         {
             //*******************************************************************
-            internal BooleanMIBQueryObject(MIBQueryType m, string o) : base(m, o)
+            internal BooleanMIBQueryObject(MIBQueryType mibType, string oid) : base(mibType, oid)
             {
             }
             //*******************************************************************
@@ -432,7 +432,7 @@ namespace Norvirex.Common.DeviceControl
         {
             public const int INVALID_INT = int.MaxValue;
             //*******************************************************************
-            internal IntegerMIBQueryObject(MIBQueryType m, string o) : base(m, o)
+            internal IntegerMIBQueryObject(MIBQueryType mibType, string oid) : base(mibType, oid)
             {
             }
             //*******************************************************************
@@ -460,7 +460,7 @@ namespace Norvirex.Common.DeviceControl
             private readonly int tableCount;
 
             //*******************************************************************
-            internal ArraysMIBQueryObject(MIBQueryType m, string o, int tableCount) : base(m, o)
+            internal ArraysMIBQueryObject(MIBQueryType mibType, string oid, int tableCount) : base(mibType, oid)
             {
                 this.tableCount = tableCount;
             }
@@ -527,7 +527,7 @@ namespace Norvirex.Common.DeviceControl
         public class StringArraysMIBQueryObject : ArraysMIBQueryObject<string>
         {
             //*******************************************************************
-            internal StringArraysMIBQueryObject(MIBQueryType m, string o, int tableCount) : base(m, o, tableCount)
+            internal StringArraysMIBQueryObject(MIBQueryType mibType, string oid, int tableCount) : base(mibType, oid, tableCount)
             {
             }
             //*******************************************************************
@@ -574,7 +574,7 @@ namespace Norvirex.Common.DeviceControl
         public class ByteArraysMIBQueryObject : MIBQueryObject
         {
             //*******************************************************************
-            internal ByteArraysMIBQueryObject(MIBQueryType m, string o) : base(m, o)
+            internal ByteArraysMIBQueryObject(MIBQueryType mibType, string oid) : base(mibType, oid)
             {
             }
             //*******************************************************************

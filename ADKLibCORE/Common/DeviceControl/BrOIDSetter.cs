@@ -48,16 +48,16 @@ namespace Norvirex.Common.DeviceControl
 
 		public class MIBSetObject
 		{
-			internal MIBSetObject(MIBSetType m, string o)
+			internal MIBSetObject(MIBSetType mibType, string oid)
 			{
-				MibType = m;
+				MibType = mibType;
 				if (MibType == MIBSetType.Scalar)
 				{
-					this.Mib = new BrMIB(o + ".0");
+					this.Mib = new BrMIB(oid + ".0");
 				}
 				else
 				{
-					this.Mib = new BrMIB(o);
+					this.Mib = new BrMIB(oid);
 				}
 			}
 
@@ -150,8 +150,8 @@ namespace Norvirex.Common.DeviceControl
 		public class IntegerMIBSetObject : MIBSetObject
 		{
 			public const int INVALID_INT = int.MaxValue;
-			public IntegerMIBSetObject(MIBSetType m, string o, int value)
-				:base(m, o)
+			public IntegerMIBSetObject(MIBSetType mibType, string oid, int value)
+				:base(mibType, oid)
 			{
 				SetValue = new BrAsn1Integer(value);
 			}
