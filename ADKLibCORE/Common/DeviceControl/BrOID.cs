@@ -476,16 +476,16 @@ namespace Norvirex.Common.DeviceControl
                 {
                     if (mResult.State == BrSnmpResult.SnmpState.SuccessRequest)
                     {
-                        List<T> arryRsults = new List<T>();
+                        List<T> results = new List<T>();
                         foreach (KeyValuePair<BrMIB, BrAsn1Node> node in mResult.Results)
                         {
                             var nodeValue = GetValueFromNode(node.Value);
                             if (nodeValue.Item1)
                             {
-                                arryRsults.Add(nodeValue.Item2);
+                                results.Add(nodeValue.Item2);
                             }
                         }
-                        return arryRsults;
+                        return results;
                     }
                 }
 

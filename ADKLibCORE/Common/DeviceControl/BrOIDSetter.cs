@@ -182,8 +182,8 @@ namespace Norvirex.Common.DeviceControl
 		{
 			foreach (var clientOid in oids)
 			{
-				int sendCountdown = 0;
-				while (sendCountdown < tryCount)
+				int sendCount = 0;
+				while (sendCount < tryCount)
 				{
 					clientOid.InitializeSet();
 					BrSnmpRequest request = new BrSnmpRequest(
@@ -199,7 +199,7 @@ namespace Norvirex.Common.DeviceControl
 					}
 					else
 					{
-						sendCountdown++;
+						sendCount++;
 					}
 				}
 			}
@@ -295,26 +295,26 @@ namespace Norvirex.Common.DeviceControl
 		}
 		public class OID_WlanNodeName : StringMIBSetObject
 		{
-			public OID_WlanNodeName(string password, BrCharacterSet charSet)
-				:base(MIBSetType.TableEntry, "1.3.6.1.4.1.2435.2.4.4.1240.1.5.1.4.2", password, charSet)
+			public OID_WlanNodeName(string nodeName, BrCharacterSet charSet)
+				:base(MIBSetType.TableEntry, "1.3.6.1.4.1.2435.2.4.4.1240.1.5.1.4.2", nodeName, charSet)
 			{
 				this.OidType = PredefinedOidType.OID_WlanNodeName;
 			}
-			public OID_WlanNodeName(byte[] password)
-				:base(MIBSetType.TableEntry, "1.3.6.1.4.1.2435.2.4.4.1240.1.5.1.4.2", password)
+			public OID_WlanNodeName(byte[] nodeName)
+				:base(MIBSetType.TableEntry, "1.3.6.1.4.1.2435.2.4.4.1240.1.5.1.4.2", nodeName)
 			{
 				this.OidType = PredefinedOidType.OID_WlanNodeName;
 			}
 		}
 		public class OID_WlanTCPIPUpdate : StringMIBSetObject
 		{
-			public OID_WlanTCPIPUpdate(string password, BrCharacterSet charSet)
-				:base(MIBSetType.TableEntry, "1.3.6.1.4.1.2435.2.4.4.1240.5.2.1.1.5.2", password, charSet)
+			public OID_WlanTCPIPUpdate(string value, BrCharacterSet charSet)
+				:base(MIBSetType.TableEntry, "1.3.6.1.4.1.2435.2.4.4.1240.5.2.1.1.5.2", value, charSet)
 			{
 				this.OidType = PredefinedOidType.OID_WlanTCPIPUpdate;
 			}
-			public OID_WlanTCPIPUpdate(byte[] password)
-				:base(MIBSetType.TableEntry, "1.3.6.1.4.1.2435.2.4.4.1240.5.2.1.1.5.2", password)
+			public OID_WlanTCPIPUpdate(byte[] value)
+				:base(MIBSetType.TableEntry, "1.3.6.1.4.1.2435.2.4.4.1240.5.2.1.1.5.2", value)
 			{
 				this.OidType = PredefinedOidType.OID_WlanTCPIPUpdate;
 			}

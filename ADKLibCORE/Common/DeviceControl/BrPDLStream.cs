@@ -95,11 +95,11 @@ namespace Norvirex.Common.DeviceControl
 			mIndex = 0;
 			mCurrentBlock = mData[mIndex];
 			mCancelBlock?.Reset();
-			foreach (var blcok in mData)
+			foreach (var block in mData)
 			{
-				if (blcok != null)
+				if (block != null)
 				{
-					blcok.Reset();
+					block.Reset();
 				}
 			}
 		}
