@@ -742,7 +742,7 @@ namespace Norvirex.Common.DeviceControl
                         BrAsn1Integer value = result.Results[0].Value as BrAsn1Integer;
                         if (value != null)
                         {
-                            return value.GetValue() != 2;
+                            return value.GetValue() != (int)BrPrinterModelType.UNKNOWN;
                         }
                     }
                 }

@@ -188,7 +188,7 @@ namespace Norvirex.Common.DeviceControl
 					clientOid.InitializeSet();
 					BrSnmpRequest request = new BrSnmpRequest(
 						BrAsn1ProtocolDataUnit.Function.SetRequest,
-						RequestID++, 0, com);
+						RequestID++, _version, com);
 
 					request.AddVarbind(clientOid.Mib, clientOid.SetValue);
 					BrSnmpResult result = _client.RequestSet(request, timeout, 1);
