@@ -904,9 +904,8 @@ namespace Norvirex.Common.DeviceControl
                 return null;
             }
             //*******************************************************************
-            private static bool Support(string data)
+            private static bool Support(string source)
             {
-                string source = data;
                 string CMD = "CMD:";
                 int begin = source.IndexOf(CMD) + CMD.Length;
                 int end = source.IndexOf(";", Math.Min(begin, source.Length));
