@@ -126,7 +126,7 @@ namespace Norvirex.Connection.Network
 										{
 											int requestID = Interlocked.Increment(ref _requestID) - 1;
 											byte[] sendPacket = new BrSnmpPacket(requestID, baseMibs, 0, communityNameGet).ReadPacket();
-											socket.SendTo(sendPacket, searchAddress.ToString(), 161);
+											socket.SendTo(sendPacket, searchAddress.ToString(), PORT_SNMP);
 											while (!token.IsCancellationRequested)
 											{
 												string receiveAddressString = BrIPAddress.Any.ToString();
@@ -323,7 +323,7 @@ namespace Norvirex.Connection.Network
 															{
 																if (!token.IsCancellationRequested || !cancellationTokenSourceForBroadcast.IsCancellationRequested)
 																{
-																	brUdpSocket.SendTo(sendPacket, address.ToString(), 161);
+																	brUdpSocket.SendTo(sendPacket, address.ToString(), PORT_SNMP);
 																}
 															}
 															catch (Exception)
@@ -415,7 +415,7 @@ namespace Norvirex.Connection.Network
 									{
 										int requestID = Interlocked.Increment(ref _requestID) - 1;
 										byte[] sendPacket = new BrSnmpPacket(requestID, baseMibs, 0, communityNameGet).ReadPacket();
-										socket.SendTo(sendPacket, eachSearchAddress.ToString(), 161);
+										socket.SendTo(sendPacket, eachSearchAddress.ToString(), PORT_SNMP);
 										while (!token.IsCancellationRequested)
 										{
 											string receiveAddressString = BrIPAddress.Any.ToString();
