@@ -113,11 +113,11 @@ namespace Norvirex.Connection.Network
 								socket.SetSocketOption(BrSocketOptionLevel.Socket, BrSocketOptionName.Broadcast, 1);
 								socket.Bind(localAddress.ToString());
 								BrMIB mibSerialNumber = new OID_SerialNumber().Mib;
-								BrMIB brMIB = new OID_VendorID().Mib;
-								BrMIB brMIB2 = new OID_StatusDisplay().Mib;
+								BrMIB mibVendorID = new OID_VendorID().Mib;
+								BrMIB mibStatusDisplay = new OID_StatusDisplay().Mib;
 								BrMIB mibInterfaceMacAddress = new OID_InterfaceMacAddress().Mib;
 								BrMIB mibModelName = new OID_ModelName().Mib;
-								List<BrMIB> baseMibs = new List<BrMIB> { mibSerialNumber, brMIB, brMIB2, mibInterfaceMacAddress, mibModelName };
+								List<BrMIB> baseMibs = new List<BrMIB> { mibSerialNumber, mibVendorID, mibStatusDisplay, mibInterfaceMacAddress, mibModelName };
 								while (!token.IsCancellationRequested)
 								{
 									foreach (BrIPAddress searchAddress in _searchAddresses)
@@ -132,8 +132,8 @@ namespace Norvirex.Connection.Network
 												string receiveAddressString = BrIPAddress.Any.ToString();
 												int portNumber = 0;
 												byte[] buffer = new byte[1024];
-												int num = socket.ReceiveFrom(buffer, ref receiveAddressString, ref portNumber);
-												if (num > 1024)
+												int length = socket.ReceiveFrom(buffer, ref receiveAddressString, ref portNumber);
+												if (length > 1024)
 												{
 													return;
 												}
@@ -142,8 +142,8 @@ namespace Norvirex.Connection.Network
 												{
 													continue;
 												}
-												byte[] bytes = new byte[num];
-												Array.Copy(buffer, bytes, num);
+												byte[] bytes = new byte[length];
+												Array.Copy(buffer, bytes, length);
 												BrSnmpPacket brSnmpPacket = new BrSnmpPacket(bytes);
 												if (!brSnmpPacket.IsValidPacket() || brSnmpPacket.GetError() != 0)
 												{
@@ -169,10 +169,10 @@ namespace Norvirex.Connection.Network
 													}
 													else if (mibInterfaceMacAddress.Equals(result.Key) && result.Value is BrAsn1OctetString brAsn1OctetString3)
 													{
-														string text = MakeMACAddressString(brAsn1OctetString3.GetValue());
-														if (!string.IsNullOrEmpty(text))
+														string macAddress = MakeMACAddressString(brAsn1OctetString3.GetValue());
+														if (!string.IsNullOrEmpty(macAddress))
 														{
-															info.MACAddress = text;
+															info.MACAddress = macAddress;
 														}
 													}
 												}
@@ -205,7 +205,7 @@ namespace Norvirex.Connection.Network
 		{
 			try
 			{
-				List<Task> list = new List<Task>();
+				List<Task> enumerateTasks = new List<Task>();
 				BrDns brDns = CreateDns();
 				string hostName = brDns.GetHostName();
 				BrIPAddress[] hostAddress = brDns.GetHostAddresses(hostName);
@@ -214,11 +214,11 @@ namespace Norvirex.Connection.Network
 					hostAddress = new BrIPAddress[1] { BrIPAddress.Any };
 				}
 				BrMIB mibSerialNumber = new OID_SerialNumber().Mib;
-				BrMIB brMIB = new OID_VendorID().Mib;
-				BrMIB brMIB2 = new OID_StatusDisplay().Mib;
+				BrMIB mibVendorID = new OID_VendorID().Mib;
+				BrMIB mibStatusDisplay = new OID_StatusDisplay().Mib;
 				BrMIB mibInterfaceMacAddress = new OID_InterfaceMacAddress().Mib;
 				BrMIB mibModelName = new OID_ModelName().Mib;
-				List<BrMIB> baseMibs = new List<BrMIB> { mibSerialNumber, brMIB, brMIB2, mibInterfaceMacAddress, mibModelName };
+				List<BrMIB> baseMibs = new List<BrMIB> { mibSerialNumber, mibVendorID, mibStatusDisplay, mibInterfaceMacAddress, mibModelName };
 				BrIPAddress[] array = hostAddress;
 				for (int i = 0; i < array.Length; i++)
 				{
@@ -258,53 +258,53 @@ namespace Norvirex.Connection.Network
 													string receiveAddressString = BrIPAddress.Any.ToString();
 													int portNumber = 0;
 													byte[] buffer = new byte[1024];
-													int num = brUdpSocket.ReceiveFrom(buffer, ref receiveAddressString, ref portNumber);
-													if (num > 1024)
+													int length = brUdpSocket.ReceiveFrom(buffer, ref receiveAddressString, ref portNumber);
+													if (length > 1024)
 													{
 														break;
 													}
-													string receiveAddress2 = BrIPAddress.Parse(receiveAddressString).ToString();
-													if (IsAlreadyDiscoveredAddress(receiveAddress2))
+													string receiveAddress = BrIPAddress.Parse(receiveAddressString).ToString();
+													if (IsAlreadyDiscoveredAddress(receiveAddress))
 													{
 														continue;
 													}
-													byte[] destinationArray = new byte[num];
-													Array.Copy(buffer, destinationArray, num);
+													byte[] destinationArray = new byte[length];
+													Array.Copy(buffer, destinationArray, length);
 													BrSnmpPacket brSnmpPacket = new BrSnmpPacket(destinationArray);
 													if (!brSnmpPacket.IsValidPacket() || brSnmpPacket.GetError() != 0)
 													{
 														continue;
 													}
-													BrNetworkDeviceInfo info2 = new BrNetworkDeviceInfo();
-													info2.IPAddress = receiveAddress2;
+													BrNetworkDeviceInfo info = new BrNetworkDeviceInfo();
+													info.IPAddress = receiveAddress;
 													foreach (KeyValuePair<BrMIB, BrAsn1Node> result in brSnmpPacket.GetResults())
 													{
 														if (mibModelName.Equals(result.Key))
 														{
 															if (result.Value is BrAsn1OctetString brAsn1OctetString)
 															{
-																info2.ModelName = brAsn1OctetString.GetStringValue() ?? "";
+																info.ModelName = brAsn1OctetString.GetStringValue() ?? "";
 															}
 														}
 														else if (mibSerialNumber.Equals(result.Key))
 														{
 															if (result.Value is BrAsn1OctetString brAsn1OctetString2)
 															{
-																info2.SerialNumber = brAsn1OctetString2.GetStringValue() ?? "";
+																info.SerialNumber = brAsn1OctetString2.GetStringValue() ?? "";
 															}
 														}
 														else if (mibInterfaceMacAddress.Equals(result.Key) && result.Value is BrAsn1OctetString brAsn1OctetString3)
 														{
-															string text2 = MakeMACAddressString(brAsn1OctetString3.GetValue());
-															if (!string.IsNullOrEmpty(text2))
+															string macAddress = MakeMACAddressString(brAsn1OctetString3.GetValue());
+															if (!string.IsNullOrEmpty(macAddress))
 															{
-																info2.MACAddress = text2;
+																info.MACAddress = macAddress;
 															}
 														}
 													}
 													await Task.Run(delegate
 													{
-														ComplementNetworkDeviceInfo(info2, unicastTimeout, unicastRepeatCount, communityNameGet);
+														ComplementNetworkDeviceInfo(info, unicastTimeout, unicastRepeatCount, communityNameGet);
 													}).ConfigureAwait(continueOnCapturedContext: false);
 												}
 											});
@@ -355,9 +355,9 @@ namespace Norvirex.Connection.Network
 							}
 						}
 					});
-					list.Add(task);
+					enumerateTasks.Add(task);
 				}
-				foreach (Task item in list)
+				foreach (Task item in enumerateTasks)
 				{
 					await item.ConfigureAwait(continueOnCapturedContext: false);
 				}
@@ -371,7 +371,7 @@ namespace Norvirex.Connection.Network
 		{
 			try
 			{
-				List<Task> list = new List<Task>();
+				List<Task> enumerateTasks = new List<Task>();
 				BrDns brDns = CreateDns();
 				string hostName = brDns.GetHostName();
 				BrIPAddress[] hostAddress = brDns.GetHostAddresses(hostName);
@@ -380,11 +380,11 @@ namespace Norvirex.Connection.Network
 					hostAddress = new BrIPAddress[1] { BrIPAddress.Any };
 				}
 				BrMIB mibSerialNumber = new OID_SerialNumber().Mib;
-				BrMIB brMIB = new OID_VendorID().Mib;
-				BrMIB brMIB2 = new OID_StatusDisplay().Mib;
+				BrMIB mibVendorID = new OID_VendorID().Mib;
+				BrMIB mibStatusDisplay = new OID_StatusDisplay().Mib;
 				BrMIB mibInterfaceMacAddress = new OID_InterfaceMacAddress().Mib;
 				BrMIB mibModelName = new OID_ModelName().Mib;
-				List<BrMIB> baseMibs = new List<BrMIB> { mibSerialNumber, brMIB, brMIB2, mibInterfaceMacAddress, mibModelName };
+				List<BrMIB> baseMibs = new List<BrMIB> { mibSerialNumber, mibVendorID, mibStatusDisplay, mibInterfaceMacAddress, mibModelName };
 				BrIPAddress[] array = hostAddress;
 				foreach (BrIPAddress eachIpAddress in array)
 				{
@@ -421,8 +421,8 @@ namespace Norvirex.Connection.Network
 											string receiveAddressString = BrIPAddress.Any.ToString();
 											int portNumber = 0;
 											byte[] buffer = new byte[1024];
-											int num = socket.ReceiveFrom(buffer, ref receiveAddressString, ref portNumber);
-											if (num > 1024)
+											int length = socket.ReceiveFrom(buffer, ref receiveAddressString, ref portNumber);
+											if (length > 1024)
 											{
 												break;
 											}
@@ -431,8 +431,8 @@ namespace Norvirex.Connection.Network
 											{
 												continue;
 											}
-											byte[] bytes = new byte[num];
-											Array.Copy(buffer, bytes, num);
+											byte[] bytes = new byte[length];
+											Array.Copy(buffer, bytes, length);
 											BrSnmpPacket brSnmpPacket = new BrSnmpPacket(bytes);
 											if (!brSnmpPacket.IsValidPacket() || brSnmpPacket.GetError() != 0)
 											{
@@ -458,10 +458,10 @@ namespace Norvirex.Connection.Network
 												}
 												else if (mibInterfaceMacAddress.Equals(result.Key) && result.Value is BrAsn1OctetString brAsn1OctetString3)
 												{
-													string text = MakeMACAddressString(brAsn1OctetString3.GetValue());
-													if (!string.IsNullOrEmpty(text))
+													string macAddress = MakeMACAddressString(brAsn1OctetString3.GetValue());
+													if (!string.IsNullOrEmpty(macAddress))
 													{
-														info.MACAddress = text;
+														info.MACAddress = macAddress;
 													}
 												}
 											}
@@ -476,13 +476,13 @@ namespace Norvirex.Connection.Network
 								}
 							}
 						});
-						list.Add(item);
+						enumerateTasks.Add(item);
 						Thread.Sleep(100);
 					}
 				}
-				foreach (Task item2 in list)
+				foreach (Task item in enumerateTasks)
 				{
-					await item2.ConfigureAwait(continueOnCapturedContext: false);
+					await item.ConfigureAwait(continueOnCapturedContext: false);
 				}
 			}
 			catch (Exception)
@@ -573,20 +573,20 @@ namespace Norvirex.Connection.Network
 							return;
 						}
 						deviceInfo.AllNICMacAddresses = new List<string>();
-						string mac = MakeMACAddressString(_oidLanMac.GetValue());
-						if (!string.IsNullOrEmpty(mac))
+						string lanMac = MakeMACAddressString(_oidLanMac.GetValue());
+						if (!string.IsNullOrEmpty(lanMac))
 						{
-							deviceInfo.AllNICMacAddresses.Add(mac);
+							deviceInfo.AllNICMacAddresses.Add(lanMac);
 						}
-						string mac2 = MakeMACAddressString(_oidWlanMac.GetValue());
-						if (!string.IsNullOrEmpty(mac2))
+						string wlanMac = MakeMACAddressString(_oidWlanMac.GetValue());
+						if (!string.IsNullOrEmpty(wlanMac))
 						{
-							deviceInfo.AllNICMacAddresses.Add(mac2);
+							deviceInfo.AllNICMacAddresses.Add(wlanMac);
 						}
-						string mac3 = MakeMACAddressString(_oidWidiMac.GetValue());
-						if (!string.IsNullOrEmpty(mac3))
+						string widiMac = MakeMACAddressString(_oidWidiMac.GetValue());
+						if (!string.IsNullOrEmpty(widiMac))
 						{
-							deviceInfo.AllNICMacAddresses.Add(mac3);
+							deviceInfo.AllNICMacAddresses.Add(widiMac);
 						}
 						if (_callback != null && AddAsDiscoveredAddress(deviceInfo.IPAddress))
 						{
@@ -639,14 +639,14 @@ namespace Norvirex.Connection.Network
 			{
 				BrDns brDns = Norvirex.Environment.Current.NetworkClientFactory.CreateDns();
 				BrIPAddress[] hostAddresses = brDns.GetHostAddresses(nodeName);
-				foreach (BrIPAddress bRIPAddress in hostAddresses)
+				foreach (BrIPAddress address in hostAddresses)
 				{
-					if (bRIPAddress.IsInternetwork)
+					if (address.IsInternetwork)
 					{
-						string text = bRIPAddress.ToString();
-						if (CheckIfTargetDeviceExists(text, nodeName, macAddresses, communityNameGet))
+						string addressString = address.ToString();
+						if (CheckIfTargetDeviceExists(addressString, nodeName, macAddresses, communityNameGet))
 						{
-							currentIPAddressforNodeName = text;
+							currentIPAddressforNodeName = addressString;
 							return true;
 						}
 					}
@@ -677,14 +677,14 @@ namespace Norvirex.Connection.Network
 			{
 				BrDns brDns = Norvirex.Environment.Current.NetworkClientFactory.CreateDns();
 				BrIPAddress[] hostAddresses = brDns.GetHostAddresses(nodeName);
-				foreach (BrIPAddress bRIPAddress in hostAddresses)
+				foreach (BrIPAddress address in hostAddresses)
 				{
-					if (bRIPAddress.IsInternetwork)
+					if (address.IsInternetwork)
 					{
-						string text = bRIPAddress.ToString();
-						if (CheckIfTargetDeviceExists(text, nodeName, null, communityNameGet))
+						string addressString = address.ToString();
+						if (CheckIfTargetDeviceExists(addressString, nodeName, null, communityNameGet))
 						{
-							currentIPAddressforNodeName = text;
+							currentIPAddressforNodeName = addressString;
 							return true;
 						}
 					}
@@ -696,11 +696,11 @@ namespace Norvirex.Connection.Network
 
 		private static bool CheckIfTargetDeviceExists(string ipAddress, string nodeName, List<string> macAddresses = null, string communityNameGet = "public")
 		{
-			if (!string.IsNullOrEmpty(ipAddress) && BrIPAddress.TryParse(ipAddress, out var ipAddress2))
+			if (!string.IsNullOrEmpty(ipAddress) && BrIPAddress.TryParse(ipAddress, out var parsedAddress))
 			{
 				using (BrNetworkSnmpClient brNetworkSnmpClient = new BrNetworkSnmpClient())
 				{
-					if (brNetworkSnmpClient.Connect(ipAddress2.ToString()))
+					if (brNetworkSnmpClient.Connect(parsedAddress.ToString()))
 					{
 						if (string.IsNullOrEmpty(nodeName) || macAddresses == null)
 						{
@@ -712,11 +712,11 @@ namespace Norvirex.Connection.Network
 							OID_LanMac oID_LanMac = new OID_LanMac();
 							OID_WlanMac oID_WlanMac = new OID_WlanMac();
 							OID_WidiMac oID_WidiMac = new OID_WidiMac();
-							List<MIBQueryObject> list = new List<MIBQueryObject>();
-							list.Add(oID_LanMac);
-							list.Add(oID_WlanMac);
-							list.Add(oID_WidiMac);
-							brOID.EvaluateOIDs(list, 1000, 3, communityNameGet);
+							List<MIBQueryObject> macMibs = new List<MIBQueryObject>();
+							macMibs.Add(oID_LanMac);
+							macMibs.Add(oID_WlanMac);
+							macMibs.Add(oID_WidiMac);
+							brOID.EvaluateOIDs(macMibs, 1000, 3, communityNameGet);
 							if (oID_LanMac.IsEvaluated())
 							{
 								string value = MakeMACAddressString(oID_LanMac.GetValue());
@@ -743,9 +743,9 @@ namespace Norvirex.Connection.Network
 							}
 						}
 						OID_NodeName oID_NodeName = new OID_NodeName();
-						List<MIBQueryObject> list2 = new List<MIBQueryObject>();
-						list2.Add(oID_NodeName);
-						brOID.EvaluateOIDs(list2, 1000, 3, communityNameGet);
+						List<MIBQueryObject> nodeNameMibs = new List<MIBQueryObject>();
+						nodeNameMibs.Add(oID_NodeName);
+						brOID.EvaluateOIDs(nodeNameMibs, 1000, 3, communityNameGet);
 						if (oID_NodeName.IsEvaluated())
 						{
 							string value = oID_NodeName.GetValue();
