@@ -98,10 +98,9 @@ namespace Norvirex.Connection.Network
 				{
 					hostAddress = new BrIPAddress[1] { BrIPAddress.Any };
 				}
-				BrIPAddress[] array = hostAddress;
-				for (int i = 0; i < array.Length; i++)
+				for (int i = 0; i < hostAddress.Length; i++)
 				{
-					BrIPAddress localAddress = array[i];
+					BrIPAddress localAddress = hostAddress[i];
 					if (localAddress.IsInternetwork && !localAddress.IsLoopback)
 					{
 						Task task = Task.Run(async delegate
@@ -182,9 +181,8 @@ namespace Norvirex.Connection.Network
 												});
 											}
 										}
-										catch (Exception ex)
+										catch (Exception)
 										{
-											_ = ex.Message;
 										}
 										await Task.Delay(TASK_WAIT_TIME, token);
 									}
@@ -219,10 +217,9 @@ namespace Norvirex.Connection.Network
 				BrMIB mibInterfaceMacAddress = new OID_InterfaceMacAddress().Mib;
 				BrMIB mibModelName = new OID_ModelName().Mib;
 				List<BrMIB> baseMibs = new List<BrMIB> { mibSerialNumber, mibVendorID, mibStatusDisplay, mibInterfaceMacAddress, mibModelName };
-				BrIPAddress[] array = hostAddress;
-				for (int i = 0; i < array.Length; i++)
+				for (int i = 0; i < hostAddress.Length; i++)
 				{
-					BrIPAddress eachIpAddress = array[i];
+					BrIPAddress eachIpAddress = hostAddress[i];
 					if (!eachIpAddress.IsInternetwork || eachIpAddress.IsLoopback)
 					{
 						continue;
@@ -311,8 +308,7 @@ namespace Norvirex.Connection.Network
 											foreach (BrIPAddress address in _searchAddresses)
 											{
 												int requestID = Interlocked.Increment(ref _requestID) - 1;
-												BrSnmpPacket brSnmpPacket2 = new BrSnmpPacket(requestID, baseMibs, 0, communityNameGet);
-												byte[] sendPacket = brSnmpPacket2.ReadPacket();
+												byte[] sendPacket = new BrSnmpPacket(requestID, baseMibs, 0, communityNameGet).ReadPacket();
 												for (int j = 0; j < broadcastRepeatCount; j++)
 												{
 													if (!token.IsCancellationRequested || !cancellationTokenSourceForBroadcast.IsCancellationRequested)
@@ -385,8 +381,7 @@ namespace Norvirex.Connection.Network
 				BrMIB mibInterfaceMacAddress = new OID_InterfaceMacAddress().Mib;
 				BrMIB mibModelName = new OID_ModelName().Mib;
 				List<BrMIB> baseMibs = new List<BrMIB> { mibSerialNumber, mibVendorID, mibStatusDisplay, mibInterfaceMacAddress, mibModelName };
-				BrIPAddress[] array = hostAddress;
-				foreach (BrIPAddress eachIpAddress in array)
+				foreach (BrIPAddress eachIpAddress in hostAddress)
 				{
 					if (!eachIpAddress.IsInternetwork || eachIpAddress.IsLoopback)
 					{
@@ -469,9 +464,8 @@ namespace Norvirex.Connection.Network
 											break;
 										}
 									}
-									catch (Exception ex)
+									catch (Exception)
 									{
-										_ = ex.Message;
 									}
 								}
 							}
@@ -595,9 +589,8 @@ namespace Norvirex.Connection.Network
 					}
 				}
 			}
-			catch (Exception ex)
+			catch (Exception)
 			{
-				_ = ex.Message;
 			}
 		}
 
