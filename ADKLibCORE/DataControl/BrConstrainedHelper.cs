@@ -206,7 +206,7 @@ namespace Norvirex.DataControl
 
             try
             {
-                var updatedPynchroIdMaybeNull = update(obj, parentConstrainedMaybeNull);
+                var updatedConstrainedMaybeNull = update(obj, parentConstrainedMaybeNull);
 
                 foreach (PropertyInfo property in obj.GetType().GetRuntimeProperties())
                 {
@@ -222,31 +222,29 @@ namespace Norvirex.DataControl
                         {
                             foreach (var child in childMaybeNull as Array)
                             {
-                                updateChild(child, updatedPynchroIdMaybeNull);
+                                updateChild(child, updatedConstrainedMaybeNull);
                             }
                         }
                         else if (childMaybeNull is IList)
                         {
                             foreach (object child in childMaybeNull as IList)
                             {
-                                updateChild(child, updatedPynchroIdMaybeNull);
+                                updateChild(child, updatedConstrainedMaybeNull);
                             }
                         }
                         else
                         {
-                            updateChild(childMaybeNull, updatedPynchroIdMaybeNull);
+                            updateChild(childMaybeNull, updatedConstrainedMaybeNull);
                         }
                     }
                 }
             }
-            catch (ArgumentException e)
+            catch (ArgumentException)
             {
-                var message = e.Message;
                 throw;
             }
-            catch (MemberAccessException e)
+            catch (MemberAccessException)
             {
-                var message = e.Message;
                 throw;
             }
         }
