@@ -300,8 +300,7 @@ namespace Norvirex.DataControl
 
         private static string GetActionString(BrAction action)
         {
-            string actionString = "reboot";
-            return actionString;
+            return "reboot";
         }
     }
 }

@@ -165,8 +165,7 @@ namespace Norvirex.DataControl
                     {
                         DataContractJsonSerializer ser = new DataContractJsonSerializer(typeof(BrDPKStatus));
 
-                        BrDPKStatus result = ser.ReadObject(stream) as BrDPKStatus;
-                        return result;
+                        return ser.ReadObject(stream) as BrDPKStatus;
                     }
                 }
             }
@@ -313,9 +312,8 @@ namespace Norvirex.DataControl
                 }
                 return result;
             }
-            catch (System.IO.IOException e)
+            catch (System.IO.IOException)
             {
-                var err = e.Message;
                 return defaultCaps;
             }
         }
@@ -362,7 +360,7 @@ namespace Norvirex.DataControl
                 throw new BrPhoenixIOException("parse error. unsupported structures", e);
             }
 
-            return (IBrCapabilities)caps;
+            return caps;
         }
 
 
@@ -384,7 +382,6 @@ namespace Norvirex.DataControl
                                 ms.Write(buffer, 0, length);
                                 ms.Flush();
                             }
-                            string xmlString = Encoding.UTF8.GetString(ms.ToArray());
                             ms.Seek(0, SeekOrigin.Begin);
 
                             BrMfpCapabilities caps = null;
@@ -405,7 +402,7 @@ namespace Norvirex.DataControl
                             // constraints update
                             BrConstrainedHelper.updateChild(caps);
                             mCap = caps;
-                            return (IBrCapabilities)caps;
+                            return caps;
                         }
                     }
                 }
@@ -843,9 +840,7 @@ namespace Norvirex.DataControl
 
         private static string GetActionString(BrAction action)
         {
-            string result = "reboot";
-
-            return result;
+            return "reboot";
         }
 
         private BrMfpCapabilities mCap;
