@@ -58,7 +58,7 @@ namespace Norvirex.DataControl
                 throw new ArgumentException("Setting data must not be null. It should be made with either of json/dpk/edpk.");
             }
 
-            DispatchWhenFetchIntervalComming();
+            DispatchWhenFetchIntervalComing();
             try
             {
                 int sessionId = getSessionIdOrException();//getSessonId
@@ -103,7 +103,7 @@ namespace Norvirex.DataControl
                 throw new ArgumentException("Setting data must not be null. It should be made with either of json/dpk/edpk.");
             }
 
-            DispatchWhenFetchIntervalComming();
+            DispatchWhenFetchIntervalComing();
 
             try
             {
@@ -151,7 +151,7 @@ namespace Norvirex.DataControl
 
         public async Task<BrDPKStatus> ExecuteGetStatus()
         {
-            DispatchWhenFetchIntervalComming();
+            DispatchWhenFetchIntervalComing();
 
             try
             {
@@ -424,7 +424,7 @@ namespace Norvirex.DataControl
         /// <summary>fax取得APIを利用してdeviceのfax_feedノードを使って、step10で作成されたBrFaxFeedクラスを返します。</summary>
         public async Task<BrFaxFeed> ExecuteGetFaxFeed()
         {
-            DispatchWhenFetchIntervalComming();
+            DispatchWhenFetchIntervalComing();
             return await doExecuteGetFaxFeed().ConfigureAwait(false);
         }
 
@@ -457,7 +457,7 @@ namespace Norvirex.DataControl
         /// <summary>fax結果処理を完了させるため、受信処理の結果をデバイスへ登録します。</summary>
         public async Task<BrResponses> ExecuteUpdateFaxFeed(BrFaxFeed feed)
         {
-            DispatchWhenFetchIntervalComming();
+            DispatchWhenFetchIntervalComing();
             return await doExecuteUpdateFaxFeed(feed).ConfigureAwait(false);
         }
 
@@ -491,7 +491,7 @@ namespace Norvirex.DataControl
         /// <param name="os">Write of imagedata OutputStream should be transferred to an arbitrary</param>
         public async Task ExecuteGetFaxImage(Stream os, BrFaxEntry entry)
         {
-            DispatchWhenFetchIntervalComming();
+            DispatchWhenFetchIntervalComing();
             await doExecuteGetFaxImage(os, entry).ConfigureAwait(false);
         }
 
@@ -549,7 +549,7 @@ namespace Norvirex.DataControl
         /// <summary>phonebook取得APIを利用してdeviceのaddressbookノードを使って、BrVcardsクラスを返します。</summary>
         public async Task<BrVcards> ExecuteGetPhoneBook(BrPhoneBookType phoneBookType)
         {
-            DispatchWhenFetchIntervalComming();
+            DispatchWhenFetchIntervalComing();
             return await doExecuteGetPhoneBook(phoneBookType).ConfigureAwait(false);
         }
 
@@ -591,7 +591,7 @@ namespace Norvirex.DataControl
 
         public async Task<BrResponses> ExecuteAddPhoneBook(BrVcards vcards)
         {
-            DispatchWhenFetchIntervalComming();
+            DispatchWhenFetchIntervalComing();
             return await doExecuteAddPhoneBook(vcards).ConfigureAwait(false);
         }
 
@@ -666,7 +666,7 @@ namespace Norvirex.DataControl
 
         public async Task<BrResponses> ExecuteUpdatePhoneBook(BrVcards vcards)
         {
-            DispatchWhenFetchIntervalComming();
+            DispatchWhenFetchIntervalComing();
             return await doExecuteUpdatePhoneBook(vcards).ConfigureAwait(false);
         }
 
@@ -708,7 +708,7 @@ namespace Norvirex.DataControl
 
         public async Task<BrResponses> ExecuteDeletePhoneBook(BrVcards vcards)
         {
-            DispatchWhenFetchIntervalComming();
+            DispatchWhenFetchIntervalComing();
             return await doExecuteDeletePhoneBook(vcards).ConfigureAwait(false);
         }
 
@@ -777,7 +777,7 @@ namespace Norvirex.DataControl
                 throw new ArgumentNullException("Arguments stream must not be null. It should have data.");
             }
 
-            this.DispatchWhenFetchIntervalComming();
+            this.DispatchWhenFetchIntervalComing();
 
             try
             {
@@ -816,7 +816,7 @@ namespace Norvirex.DataControl
 
         public async Task ExecuteAction(BrAction action)
         {
-            DispatchWhenFetchIntervalComming();
+            DispatchWhenFetchIntervalComing();
 
             try
             {

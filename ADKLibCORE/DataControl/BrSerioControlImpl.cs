@@ -31,7 +31,7 @@ namespace Norvirex.DataControl
         }
 
         /// <summary>Keeps the control's own session alive when its interval has passed; a session the device dropped is opened anew on next use.</summary>
-        protected void DispatchWhenFetchIntervalComming()
+        protected void DispatchWhenFetchIntervalComing()
         {
             try
             {
