@@ -101,7 +101,7 @@ namespace Norvirex.IO
         {
             public static IBrDirectoryInfo SendDataCacheDir = null;
             public static IBrDirectoryInfo ReceiveDataSetDir = null;
-            public static bool NeedCheckingConection = true;
+            public static bool NeedCheckingConnection = true;
             public static Stream DeviceReceivedData = null;
             public static Stream DeviceSentData = null;
 
@@ -153,7 +153,7 @@ namespace Norvirex.IO
 
             public int Receive(byte[] buffer, int byteOffset, int byteCount)
             {
-                if (ConnectingStart && NeedCheckingConection)
+                if (ConnectingStart && NeedCheckingConnection)
                 {
                     ConnectingStart = false;
                     string okcmd = "+OK";
@@ -173,14 +173,12 @@ namespace Norvirex.IO
                     DeviceSentData = file.Open(BrFileMode.Open);
                 }
 
-                int readdata = DeviceSentData.Read(buffer, byteOffset, byteCount);
-
-                return readdata;
+                return DeviceSentData.Read(buffer, byteOffset, byteCount);
             }
 
             public int Receive(byte[] buffer)
             {
-                if (ConnectingStart && NeedCheckingConection)
+                if (ConnectingStart && NeedCheckingConnection)
                 {
                     ConnectingStart = false;
                     string okcmd = "+OK";
@@ -200,9 +198,7 @@ namespace Norvirex.IO
                     DeviceSentData = file.Open(BrFileMode.Open);
                 }
 
-                int readdata = DeviceSentData.Read(buffer, 0, buffer.Length);
-
-                return readdata;
+                return DeviceSentData.Read(buffer, 0, buffer.Length);
             }
 
             public void Close()

@@ -27,7 +27,7 @@ namespace LocalFirmUpdateTool.Tests
 			SocketRecorder.BrSocketRecorder.SaveDirectoryBase = null;
 			StubSocket.BrStubSocket.ReceiveDataSetDir = null;
 			StubSocket.BrStubSocket.SendDataCacheDir = null;
-			StubSocket.BrStubSocket.NeedCheckingConection = true;
+			StubSocket.BrStubSocket.NeedCheckingConnection = true;
 			StubSocket.BrStubSocket.DeviceSentData = null;
 			Directory.Delete(this.folder, true);
 		}
