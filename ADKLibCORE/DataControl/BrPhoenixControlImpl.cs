@@ -573,9 +573,9 @@ namespace Norvirex.DataControl
                     using (Stream stream = response.ResponseStream)
                     {
                         //URI bug?: without content-type header, the actual response have "text/xml".
-                        BrVcards bb = BrXmlRootElement.Parse<BrVcards>(stream);
-                        bb.setPhoneBookType(phoneBookType);
-                        return bb;
+                        BrVcards vcards = BrXmlRootElement.Parse<BrVcards>(stream);
+                        vcards.setPhoneBookType(phoneBookType);
+                        return vcards;
                     }
                 }
             }
