@@ -58,7 +58,7 @@ namespace Norvirex.DataControl
                 throw new ArgumentException("Setting data must not be null. It should be made with either of json/dpk/edpk.");
             }
 
-            DispatchWhenFetchIntervalComming();
+            DispatchWhenFetchIntervalComing();
             try
             {
                 int sessionId = getSessionIdOrException();//getSessonId
@@ -103,7 +103,7 @@ namespace Norvirex.DataControl
                 throw new ArgumentException("Setting data must not be null. It should be made with either of json/dpk/edpk.");
             }
 
-            DispatchWhenFetchIntervalComming();
+            DispatchWhenFetchIntervalComing();
 
             try
             {
@@ -151,7 +151,7 @@ namespace Norvirex.DataControl
 
         public async Task<BrDPKStatus> ExecuteGetStatus()
         {
-            DispatchWhenFetchIntervalComming();
+            DispatchWhenFetchIntervalComing();
 
             try
             {
@@ -165,8 +165,7 @@ namespace Norvirex.DataControl
                     {
                         DataContractJsonSerializer ser = new DataContractJsonSerializer(typeof(BrDPKStatus));
 
-                        BrDPKStatus result = ser.ReadObject(stream) as BrDPKStatus;
-                        return result;
+                        return ser.ReadObject(stream) as BrDPKStatus;
                     }
                 }
             }
@@ -313,9 +312,8 @@ namespace Norvirex.DataControl
                 }
                 return result;
             }
-            catch (System.IO.IOException e)
+            catch (System.IO.IOException)
             {
-                var err = e.Message;
                 return defaultCaps;
             }
         }
@@ -362,7 +360,7 @@ namespace Norvirex.DataControl
                 throw new BrPhoenixIOException("parse error. unsupported structures", e);
             }
 
-            return (IBrCapabilities)caps;
+            return caps;
         }
 
 
@@ -384,7 +382,6 @@ namespace Norvirex.DataControl
                                 ms.Write(buffer, 0, length);
                                 ms.Flush();
                             }
-                            string xmlString = Encoding.UTF8.GetString(ms.ToArray());
                             ms.Seek(0, SeekOrigin.Begin);
 
                             BrMfpCapabilities caps = null;
@@ -405,7 +402,7 @@ namespace Norvirex.DataControl
                             // constraints update
                             BrConstrainedHelper.updateChild(caps);
                             mCap = caps;
-                            return (IBrCapabilities)caps;
+                            return caps;
                         }
                     }
                 }
@@ -427,7 +424,7 @@ namespace Norvirex.DataControl
         /// <summary>fax取得APIを利用してdeviceのfax_feedノードを使って、step10で作成されたBrFaxFeedクラスを返します。</summary>
         public async Task<BrFaxFeed> ExecuteGetFaxFeed()
         {
-            DispatchWhenFetchIntervalComming();
+            DispatchWhenFetchIntervalComing();
             return await doExecuteGetFaxFeed().ConfigureAwait(false);
         }
 
@@ -460,7 +457,7 @@ namespace Norvirex.DataControl
         /// <summary>fax結果処理を完了させるため、受信処理の結果をデバイスへ登録します。</summary>
         public async Task<BrResponses> ExecuteUpdateFaxFeed(BrFaxFeed feed)
         {
-            DispatchWhenFetchIntervalComming();
+            DispatchWhenFetchIntervalComing();
             return await doExecuteUpdateFaxFeed(feed).ConfigureAwait(false);
         }
 
@@ -494,7 +491,7 @@ namespace Norvirex.DataControl
         /// <param name="os">Write of imagedata OutputStream should be transferred to an arbitrary</param>
         public async Task ExecuteGetFaxImage(Stream os, BrFaxEntry entry)
         {
-            DispatchWhenFetchIntervalComming();
+            DispatchWhenFetchIntervalComing();
             await doExecuteGetFaxImage(os, entry).ConfigureAwait(false);
         }
 
@@ -552,7 +549,7 @@ namespace Norvirex.DataControl
         /// <summary>phonebook取得APIを利用してdeviceのaddressbookノードを使って、BrVcardsクラスを返します。</summary>
         public async Task<BrVcards> ExecuteGetPhoneBook(BrPhoneBookType phoneBookType)
         {
-            DispatchWhenFetchIntervalComming();
+            DispatchWhenFetchIntervalComing();
             return await doExecuteGetPhoneBook(phoneBookType).ConfigureAwait(false);
         }
 
@@ -576,9 +573,9 @@ namespace Norvirex.DataControl
                     using (Stream stream = response.ResponseStream)
                     {
                         //URI bug?: without content-type header, the actual response have "text/xml".
-                        BrVcards bb = BrXmlRootElement.Parse<BrVcards>(stream);
-                        bb.setPhoneBookType(phoneBookType);
-                        return bb;
+                        BrVcards vcards = BrXmlRootElement.Parse<BrVcards>(stream);
+                        vcards.setPhoneBookType(phoneBookType);
+                        return vcards;
                     }
                 }
             }
@@ -594,7 +591,7 @@ namespace Norvirex.DataControl
 
         public async Task<BrResponses> ExecuteAddPhoneBook(BrVcards vcards)
         {
-            DispatchWhenFetchIntervalComming();
+            DispatchWhenFetchIntervalComing();
             return await doExecuteAddPhoneBook(vcards).ConfigureAwait(false);
         }
 
@@ -669,7 +666,7 @@ namespace Norvirex.DataControl
 
         public async Task<BrResponses> ExecuteUpdatePhoneBook(BrVcards vcards)
         {
-            DispatchWhenFetchIntervalComming();
+            DispatchWhenFetchIntervalComing();
             return await doExecuteUpdatePhoneBook(vcards).ConfigureAwait(false);
         }
 
@@ -711,7 +708,7 @@ namespace Norvirex.DataControl
 
         public async Task<BrResponses> ExecuteDeletePhoneBook(BrVcards vcards)
         {
-            DispatchWhenFetchIntervalComming();
+            DispatchWhenFetchIntervalComing();
             return await doExecuteDeletePhoneBook(vcards).ConfigureAwait(false);
         }
 
@@ -780,7 +777,7 @@ namespace Norvirex.DataControl
                 throw new ArgumentNullException("Arguments stream must not be null. It should have data.");
             }
 
-            this.DispatchWhenFetchIntervalComming();
+            this.DispatchWhenFetchIntervalComing();
 
             try
             {
@@ -819,7 +816,7 @@ namespace Norvirex.DataControl
 
         public async Task ExecuteAction(BrAction action)
         {
-            DispatchWhenFetchIntervalComming();
+            DispatchWhenFetchIntervalComing();
 
             try
             {
@@ -843,9 +840,7 @@ namespace Norvirex.DataControl
 
         private static string GetActionString(BrAction action)
         {
-            string result = "reboot";
-
-            return result;
+            return "reboot";
         }
 
         private BrMfpCapabilities mCap;
